@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using alraBex.Helpers;
 using alraBex.Services;
-using alraBex.Styles;
 using alraBex.Views;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
@@ -13,7 +12,6 @@ using Xamarin.Essentials;
 using System.Windows.Input;
 using System.Net.Http;
 using System.Threading.Tasks;
-using TypeEnum = alraBex.Helpers.AppMessage.TypeEnum;
 using Plugin.Settings;
 using System.Linq;
 

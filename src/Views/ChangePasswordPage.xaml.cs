@@ -1,15 +1,11 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using alraBex.Models;
-using alraBex.Di;
 using Newtonsoft.Json;
 using alraBex.Services;
 using alraBex.Helpers;
-using alraBex.ControlTemplates;
 using Settings = alraBex.Helpers.Settings;
 using ZXing.Net.Mobile.Forms;
-using alraBex.Enums;
 
 
 namespace alraBex.Views

@@ -1,6 +1,5 @@
 using System;
 using alraBex.Helpers;
-using alraBex.Models;
 using alraBex.Services;
 using alraBex.ViewModels;
 using Xamarin.CommunityToolkit.Extensions;

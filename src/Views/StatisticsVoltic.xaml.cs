@@ -1,7 +1,6 @@
 using System;
 using Syncfusion.SfChart.XForms;
 using alraBex.Helpers;
-using alraBex.Models.VM;
 using alraBex.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
