@@ -268,7 +268,7 @@ public sealed class Cloud : IDisposable
         var today = DateTime.Today;
         var list = new JsonArray();
         double kg = (double?)d.Usage["KgPerDay"] ?? 0, pv = (double?)d.Usage["PvKWhPerDay"] ?? 0, ac = (double?)d.Usage["AcKWhPerDay"] ?? 0;
-        JsonArray Arr(int n, Func<int, double> f) => new(Enumerable.Range(0, n).Select(i => (JsonNode)Math.Round(f(i), 2)).ToArray());
+        JsonArray Arr(int n, Func<int, double> f) => new(Enumerable.Range(0, n).Select(i => (JsonNode)(Math.Round(f(i), 2) + 0.0)).ToArray());   // + 0.0 turns -0 into 0
         for (int back = 2; back >= 0; back--)
         {
             DateTime date = range == "Day" ? today.AddDays(-back) : range == "Month" ? new DateTime(today.Year, today.Month, 1).AddMonths(-back) : new DateTime(today.Year - back, 1, 1);

@@ -23,7 +23,7 @@ public static class Endpoints
     static readonly string[] LogicPowers = { "off", "auto", "on" };
     static readonly string[] VolticModes = { "Off", "Auto", "PV", "AC" };
 
-    static IResult Json(JsonNode n, int status = 200) => Results.Text(n.ToJsonString(Cloud.J), "application/json", null, status);
+    static IResult Json(JsonNode n, int status = 200) => Results.Text(n.ToJsonString(Cloud.J), "application/json", System.Text.Encoding.UTF8, status);
     static IResult Msg(int status, string message) => Json(new JsonObject { ["message"] = message }, status);
     static IResult Done => Results.Ok();
     static IResult Offline => Msg(409, "Device is offline");

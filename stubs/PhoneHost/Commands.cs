@@ -23,7 +23,7 @@ public sealed partial class Phone : IDisposable
     /// <summary>The running app.</summary>
     public Application App { get; private set; }
 
-    /// <summary>Something the platform did that has no place on the screen (opened a URI, quit); shown once.</summary>
+    /// <summary>Something the platform did that has no place on the screen (opened a URI, quit); shown until the next command.</summary>
     internal static void Note(string text) => notes.Enqueue(text);
 
     /// <summary>Starts the platform (once per process) and a fresh app on it. One phone at a time per process: Dispose it.</summary>

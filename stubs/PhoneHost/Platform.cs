@@ -172,6 +172,7 @@ static class Renderer
         Device.Info = new PhoneDeviceInfo();
         Device.SetIdiom(TargetIdiom.Phone);
         Device.SetFlags(Array.Empty<string>());
+        Xamarin.Forms.Internals.Registrar.ExtraAssemblies = new[] { typeof(Xamarin.Forms.Xaml.Extensions).Assembly }; // its [Dependency] types (the resources loader) are scanned
         DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
         MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (_, a) => { lock (Dialogs) Dialogs.Add(a); });
         MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (_, a) => { lock (Dialogs) Dialogs.Add(a); });
@@ -184,7 +185,7 @@ static class Renderer
     {
         lock (Dialogs) Dialogs.Clear();
         appeared = new();
-        app.DescendantAdded += (_, e) => Enable(e.Element);
+        app.DescendantAdded += (_, e) => { if (e.Element is VisualElement v) v.IsPlatformEnabled = true; }; // raised for each descendant
         Enable(app);
     }
 
