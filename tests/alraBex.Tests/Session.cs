@@ -1,0 +1,63 @@
+using System.Net;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
+using PhoneHost;
+
+// One app at a time: the phone host is the process's Xamarin.Forms platform.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace alraBex.Tests;
+
+/// <summary>
+/// A run as the README describes it: the DeviceCloud stand-in on a free loopback port, and the app on the phone host
+/// pointed at it, with its own settings file.
+/// </summary>
+public sealed class Session : IDisposable
+{
+    public WebApplication Cloud { get; }
+    public Phone Phone { get; private set; }
+    public string SettingsFile { get; }
+
+    public Session(bool withCloud = true, string settingsFile = null)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        SettingsFile = settingsFile ?? Path.GetTempFileName();
+        Environment.SetEnvironmentVariable("ALRABEX_SETTINGS", SettingsFile);
+        Environment.SetEnvironmentVariable("ALRABEX_API", url);
+        Environment.SetEnvironmentVariable("ALRABEX_WS", url.Replace("http", "ws"));
+        if (withCloud)
+            Cloud = CloudServer.Start(url);
+        Phone = Phone.Start();
+    }
+
+    public string Do(string command) => Phone.Do(command);
+
+    public string WaitFor(string text, double seconds = 10) => Phone.WaitFor(text, seconds);
+
+    /// <summary>Logs in from the login page and waits for the device list.</summary>
+    public string LogIn(string email, string password)
+    {
+        Do("type Email " + email);
+        Do("type Password " + password);
+        Do("tap Log in");
+        return WaitFor("DeviceList");
+    }
+
+    /// <summary>Closes the app and starts it again, as a user would, on the same settings and server.</summary>
+    public string Restart()
+    {
+        Phone.Dispose();
+        Phone = Phone.Start();
+        return Phone.Screen();
+    }
+
+    public void Dispose()
+    {
+        Phone.Dispose();
+        Cloud?.StopAsync().Wait();
+        File.Delete(SettingsFile);
+    }
+}

@@ -1,0 +1,49 @@
+using alraBex.Helpers;
+
+namespace alraBex.Tests;
+
+/// <summary>The start (App.xaml.cs): the login page without a usable token, the menu with one.</summary>
+public class StartTests
+{
+    static string StartWithToken(string token, DateTime expires)
+    {
+        var file = Path.GetTempFileName();
+        Environment.SetEnvironmentVariable("ALRABEX_SETTINGS", file);
+        Settings.AccessToken = token;
+        Settings.AccessTokenExpirationDate = expires;
+        using var session = new Session(withCloud: false, settingsFile: file);
+        return session.Phone.Screen();
+    }
+
+    [Fact]
+    public void WithoutTokenTheLoginPageShows()
+    {
+        var screen = StartWithToken("", DateTime.Now.AddHours(1));
+        Assert.Contains("LoginPage", screen);
+        Assert.Contains("[Log in]", screen);
+    }
+
+    [Fact]
+    public void WithUnexpiredTokenTheMenuShows()
+    {
+        Assert.Contains("MenuPage", StartWithToken("token", DateTime.Now.AddHours(1)));
+    }
+
+    [Fact]
+    public void TokenStaysUsableThirtyMinutesPastItsExpiry()
+    {
+        Assert.Contains("MenuPage", StartWithToken("token", DateTime.Now.AddMinutes(-20)));
+        Assert.Contains("LoginPage", StartWithToken("token", DateTime.Now.AddMinutes(-40)));
+    }
+
+    [Fact]
+    public void LoginWithoutServerShowsTheErrorOnThePage()
+    {
+        using var session = new Session(withCloud: false);
+        session.Do("type Email user@example.com");
+        session.Do("type Password secret");
+        var screen = session.Do("tap Log in");
+        Assert.Contains("Connection refused", session.WaitFor("Connection refused"));
+        Assert.Contains("LoginPage", screen);
+    }
+}
