@@ -17,7 +17,7 @@ public sealed partial class Phone : IDisposable
     static MainThreadQueue main;
     bool disposed;
 
-    public const string Help = "commands: show | tap <text> | swipe <text> | type <field> <text> | enter <field> | answer <button> | "
+    public const string Help = "commands: show | tap <text> [#n] | swipe <text> | type <field> <text> | enter <field> | answer <button> | "
                                + "back | menu | pull | scan <text> | wait <seconds> | quit";
 
     /// <summary>The running app.</summary>
@@ -117,8 +117,12 @@ public sealed partial class Phone : IDisposable
         switch (verb)
         {
             case "tap":
+                // "tap <text> #n" taps the n-th of several that read the same (e.g. two "plus.svg").
+                int nth = 1;
+                if (System.Text.RegularExpressions.Regex.Match(arg, @"^(.+) #(\d+)$") is { Success: true } m2)
+                    (arg, nth) = (m2.Groups[1].Value, int.Parse(m2.Groups[2].Value));
                 foreach (var item in Matches(screen.Header.Concat(screen.Items), arg))
-                    if (TapAction(item, screen) is Action tap) { tap(); return null; }
+                    if (TapAction(item, screen) is Action tap && --nth == 0) { tap(); return null; }
                 if (Snackbar(arg) is ShownMessage m) { _ = m.Press(); return null; }
                 return $"nothing to tap reads \"{arg}\"";
             case "swipe":

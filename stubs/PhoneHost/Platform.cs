@@ -228,6 +228,10 @@ static class Renderer
         if (Application.Current == null) return;
         var now = new List<Page>();
         Visible(TopPage(), now);
+        // A popup (SfPopupLayout's page) lies over the page under it, which stays on screen.
+        var modals = Application.Current.MainPage?.Navigation.ModalStack ?? new List<Page>();
+        for (int k = modals.Count - 1; k >= 0 && modals[k].GetType().Name == "PopupPage"; k--)
+            Visible(k > 0 ? modals[k - 1] : Application.Current.MainPage, now);
         foreach (var p in appeared.Except(now).Reverse()) p.SendDisappearing();
         foreach (var p in now.Except(appeared)) { Enable(p); p.SendAppearing(); }
         appeared = now;

@@ -30,7 +30,12 @@ sealed class ScreenText
                 Header.Add(new Item(t, 0, $"[{t.Text}]", new[] { t.Text }));
             if (page is MultiPage<Page> tabs)
                 foreach (var tab in tabs.Children)
-                    Header.Add(new Item(tab, 1, tab == tabs.CurrentPage ? $"*{tab.Title}*" : tab.Title, new[] { tab.Title }));
+                {
+                    // A tab with no title shows its icon.
+                    var icon = ImageName(tab.IconImageSource);
+                    var name = string.IsNullOrEmpty(tab.Title) && icon != null ? $"<{icon}>" : tab.Title;
+                    Header.Add(new Item(tab, 1, tab == tabs.CurrentPage ? $"*{name}*" : name, new[] { tab.Title, icon }.Where(t => !string.IsNullOrEmpty(t)).ToArray()));
+                }
         }
         if (Leaf != null) Walk(Leaf is ContentPage c ? c.Content : Leaf, 0);
     }

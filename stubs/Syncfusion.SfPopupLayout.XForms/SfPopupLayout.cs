@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion SfPopupLayout (package not served here): own code, not the vendor's. Show() pushes a modal
 // page holding the header and content templates' views (BindingContext = the popup's); IsOpen = false pops that page
-// when it is on top, and a pop from elsewhere (e.g. back) marks the popup closed.
+// when it is on top, and a pop from elsewhere (e.g. back) marks the popup closed. Its page type is PopupPage, so that
+// the phone host keeps the page under it on screen, as the real overlay does.
 using System.Linq;
 using Xamarin.Forms;
 
@@ -8,7 +9,7 @@ namespace Syncfusion.XForms.PopupLayout
 {
     public class SfPopupLayout : View
     {
-        ContentPage page;
+        PopupPage page;
 
         public PopupView PopupView { get; } = new PopupView();
 
@@ -29,7 +30,7 @@ namespace Syncfusion.XForms.PopupLayout
             var body = new StackLayout { BackgroundColor = PopupView.BackgroundColor, HeightRequest = PopupView.HeightRequest, Spacing = 0 };
             if (PopupView.HeaderTemplate?.CreateContent() is View header) body.Children.Add(header);
             if (PopupView.ContentTemplate?.CreateContent() is View content) body.Children.Add(content);
-            page = new ContentPage { Content = body, BindingContext = BindingContext };
+            page = new PopupPage { Content = body, BindingContext = BindingContext };
             app.ModalPopped += OnModalPopped;
             app.MainPage.Navigation.PushModalAsync(page, false);
         }
@@ -48,6 +49,9 @@ namespace Syncfusion.XForms.PopupLayout
                 nav.PopModalAsync(false);
         }
     }
+
+    /// <summary>The popup's page: the phone host keeps the page under it on screen (no Disappearing).</summary>
+    sealed class PopupPage : ContentPage { }
 
     public class PopupView : View
     {
