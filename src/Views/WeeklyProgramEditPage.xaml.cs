@@ -43,7 +43,7 @@ namespace alraBex.Views
                 // Nothing changed and no error shown: close without calling the server.
                 if (_weeklyProgram.WeeklyProgramValues[_programIndex].StartTime == weeklyProgramVal.StartTime && _weeklyProgram.WeeklyProgramValues[_programIndex].Temp == weeklyProgramVal.Temp && String.IsNullOrEmpty(lblError.Text))
                 {
-                    await Navigation.PopModalAsync();
+                    await Navigation.PopAsync();
                     return false;
                 }
 
