@@ -24,11 +24,12 @@ public static class CloudServer
 
     public static void Main(string[] args)
     {
-        string url = "http://127.0.0.1:5080";
+        string url = "http://127.0.0.1:5080", seed = null;
         for (int i = 0; i < args.Length; i++)
             if (args[i] == "--urls" && i + 1 < args.Length) url = args[++i];
             else if (args[i].StartsWith("--urls=")) url = args[i]["--urls=".Length..];
-        var app = Start(url);
+            else if (args[i] == "--seed" && i + 1 < args.Length) seed = args[++i];   // another seed file (e.g. a device reporting an error)
+        var app = Start(url, seed);
         Console.WriteLine("DeviceCloud stand-in listening on " + url);
         app.WaitForShutdown();
     }

@@ -18,7 +18,7 @@ public sealed class Session : IDisposable
     public Phone Phone { get; private set; }
     public string SettingsFile { get; }
 
-    public Session(bool withCloud = true, string settingsFile = null)
+    public Session(bool withCloud = true, string settingsFile = null, string seedFile = null)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -29,7 +29,7 @@ public sealed class Session : IDisposable
         Environment.SetEnvironmentVariable("ALRABEX_API", url);
         Environment.SetEnvironmentVariable("ALRABEX_WS", url.Replace("http", "ws"));
         if (withCloud)
-            Cloud = CloudServer.Start(url);
+            Cloud = CloudServer.Start(url, seedFile);
         Phone = Phone.Start();
     }
 
