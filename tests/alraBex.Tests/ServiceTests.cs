@@ -71,6 +71,9 @@ public class ServiceTests
         s.Do("tap Cancel");
         Assert.Contains("checkbox_checked.svg", s.Phone.Screen());
         Assert.Equal(1, await ServerValue(api, "/api/Devices/SV00000001/Parameters", "DHW pump"));
+        s.Do("tap DHW pump");
+        Assert.Contains("ParametersList", s.Do("back")); // back closes the picker, not the page
+        Assert.DoesNotContain("[OK]", s.Phone.Screen());
 
         s.Do("back");
         s.Do("tap settings.svg");
