@@ -235,8 +235,8 @@ public sealed class Cloud : IDisposable
     public void Later(int ms, Action action) =>
         Task.Delay(ms).ContinueWith(_ => { lock (Gate) if (!_disposed) action(); });
 
-    /// <summary>The device shows the access prompt and its user confirms it (online devices only).</summary>
-    public void ConfirmOnDevice(Link l) => Later(1000, () =>
+    /// <summary>The device shows the access prompt and its user confirms it a few seconds later (online devices only).</summary>
+    public void ConfirmOnDevice(Link l) => Later(3000, () =>
     {
         if (!Links.Contains(l) || l.IsConfirmed || !Devices[l.DeviceId].Online) return;
         l.IsConfirmed = true; l.IsRefused = false;
