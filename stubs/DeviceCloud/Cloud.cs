@@ -236,7 +236,7 @@ public sealed class Cloud : IDisposable
         Task.Delay(ms).ContinueWith(_ => { lock (Gate) if (!_disposed) action(); });
 
     /// <summary>The device shows the access prompt and its user confirms it a few seconds later (online devices only).</summary>
-    public void ConfirmOnDevice(Link l) => Later(3000, () =>
+    public void ConfirmOnDevice(Link l) => Later(5000, () =>
     {
         if (!Links.Contains(l) || l.IsConfirmed || !Devices[l.DeviceId].Online) return;
         l.IsConfirmed = true; l.IsRefused = false;

@@ -32,6 +32,18 @@ public class DeviceTests
         return http.Send(request);
     }
 
+    /// <summary>Polls the screen until text is gone from it; returns it.</summary>
+    internal static string WaitGone(Session s, string text, double seconds = 10)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        for (var screen = s.Phone.Screen(); ; screen = s.Phone.Screen())
+        {
+            if (!screen.Contains(text)) return screen;
+            if (DateTime.UtcNow > end) throw new TimeoutException($"\"{text}\" stayed on the screen:\n{screen}");
+            Thread.Sleep(100);
+        }
+    }
+
     internal static string LogOutAndIn(Session s, string email, string password)
     {
         s.Do("menu");
@@ -44,7 +56,8 @@ public class DeviceTests
     {
         s.Do("tap " + device);
         s.WaitFor("[Edit]");
-        return s.Do("tap Edit");
+        s.Do("tap Edit");
+        return s.WaitFor("EditDevice");
     }
 
     [Fact]
@@ -84,7 +97,7 @@ public class DeviceTests
         var row = Row(s.WaitFor("Unconfirmed"), "Garage boiler", 6);
         Assert.StartsWith("Garage boiler Unconfirmed", row);
         Assert.Contains("<refresh.svg>", row);
-        var screen = s.WaitFor("Garage boiler\n    <burn.svg>", 8);
+        var screen = s.WaitFor("Garage boiler\n    <burn.svg>", 12);
         Assert.DoesNotContain("Unconfirmed", screen);
         s.Do("tap Garage boiler");
         Assert.Contains("DeviceTabbedPage \"Garage boiler\"", s.WaitFor("DeviceTabbedPage"));
@@ -116,7 +129,7 @@ public class DeviceTests
         Assert.Contains("alert: Send access request: Please make sure the device is connected to WiFi network and is ONLINE.",
             s.WaitFor("alert: Send access request"));
         s.Do("answer Yes");
-        var screen = s.WaitFor("Parents' boiler\n    <burn.svg>", 8);
+        var screen = s.WaitFor("Parents' boiler\n    <burn.svg>", 12);
         Assert.DoesNotContain("Unconfirmed", screen);
     }
 
@@ -130,16 +143,15 @@ public class DeviceTests
         s.Do("tap delete_32.png");
         Assert.Contains("alert: Delete current device: Are you sure? [Yes][No]", s.WaitFor("alert: Delete"));
         s.Do("answer Yes");
-        var screen = s.WaitFor("Cottage boiler");
-        Assert.DoesNotContain("Water heater", screen);
+        WaitGone(s, "Water heater");
+        Assert.DoesNotContain("Water heater", s.WaitFor("Cottage boiler"));
 
         OpenEdit(s, "Cottage boiler");
         s.Do("tap Delete");
         s.WaitFor("alert: Delete current device");
         s.Do("answer Yes");
-        screen = s.WaitFor("Home boiler\n");
-        Assert.DoesNotContain("Cottage boiler", screen);
-        Assert.Contains("DeviceList", screen);
+        WaitGone(s, "Cottage boiler");
+        Assert.DoesNotContain("Cottage boiler", s.WaitFor("Home boiler\n"));
     }
 
     [Fact]

@@ -21,6 +21,7 @@ public class UserTests
         s.Do("tap " + device);
         s.WaitFor("[Edit]");
         s.Do("tap Edit");
+        s.WaitFor("[Users]");
         s.Do("tap Users");
         return s.WaitFor("Current users\n  - ");
     }
