@@ -44,7 +44,12 @@ namespace alraBex.Services
         public Task<bool> RegisterAsync(string email, string password, string confirmPassword) =>
             DoAsync(HttpMethod.Post, Constants.RegisterAddress, null, new { Email = email, Password = password, ConfirmPassword = confirmPassword }, true);
 
-        public Task<bool> ResetPassword(string email) => DoAsync(HttpMethod.Post, Api + "/Account/ResetPassword", null, new { Email = email });
+        /// <summary>False for an address the server does not know (404), so the page shows its own failure text.</summary>
+        public async Task<bool> ResetPassword(string email)
+        {
+            try { return await DoAsync(HttpMethod.Post, Api + "/Account/ResetPassword", null, new { Email = email }); }
+            catch (Exception ex) when (ex.Message == System.Net.HttpStatusCode.NotFound.ToString()) { return false; }
+        }
 
         public Task<bool> ChangePassword(string currentPassword, string newPassword, string token) =>
             DoAsync(HttpMethod.Post, Api + "/Account/ChangePassword", token, new { OldPassword = currentPassword, NewPassword = newPassword });
