@@ -1,5 +1,6 @@
 // Stand-in for Syncfusion SfListView (package not served here): own code, not the vendor's.
-// A StackLayout of rows: the header from HeaderTemplate (list's BindingContext), then one row per item from ItemTemplate
+// A ScrollView over a StackLayout of rows: the header from HeaderTemplate (list's BindingContext; with IsStickyHeader it
+// sits above the ScrollView and stays while the rows scroll), then one row per item from ItemTemplate
 // (BindingContext = item) inside a wrapper Grid whose first column takes the swipe view. Rows are rebuilt on ItemsSource
 // replacement and collection changes (on the main thread); DataSource.Filter hides rows; a tap on a row raises ItemTapped.
 // Phone-host hook: SwipeItem(item) shows the (single, reused) LeftSwipeTemplate view before that row.
@@ -43,16 +44,17 @@ namespace Syncfusion.ListView.XForms
             propertyChanged: (b, o, n) => ((SfListView)b).OnItemsSourceChanged(o as INotifyCollectionChanged, n as INotifyCollectionChanged));
 
         readonly StackLayout stack = new StackLayout { Spacing = 0 };
+        readonly ContentView stickyHeader = new ContentView();
         readonly List<(object Item, Grid Wrapper)> rows = new List<(object, Grid)>();
         DataTemplate itemTemplate, headerTemplate;
         View header, swipeView;
         object selectedItem;
         Thickness itemSpacing;
-        volatile bool rebuildQueued;
+        volatile bool rebuildQueued, isStickyHeader;
 
         public SfListView()
         {
-            Content = stack;
+            Content = new StackLayout { Spacing = 0, Children = { stickyHeader, new ScrollView { Content = stack } } };
             DataSource.FilterRefreshed += (s, e) => { foreach (var r in rows) r.Wrapper.IsVisible = DataSource.Passes(r.Item); };
         }
 
@@ -67,7 +69,7 @@ namespace Syncfusion.ListView.XForms
         public DataTemplate LeftSwipeTemplate { get; set; }
         public bool AllowSwiping { get; set; }
         public double SwipeOffset { get; set; }
-        public bool IsStickyHeader { get; set; }
+        public bool IsStickyHeader { get => isStickyHeader; set { isStickyHeader = value; Rebuild(); } }
         public SelectionMode SelectionMode { get; set; } = SelectionMode.Single;
         public Color SelectionBackgroundColor { get; set; } = Color.Default;
         public AutoFitMode AutoFitMode { get; set; }
@@ -124,6 +126,7 @@ namespace Syncfusion.ListView.XForms
         void Rebuild()
         {
             (swipeView?.Parent as Grid)?.Children.Remove(swipeView);
+            stickyHeader.Content = null;
             stack.Children.Clear();
             rows.Clear();
             if (headerTemplate != null)
@@ -133,7 +136,10 @@ namespace Syncfusion.ListView.XForms
                     header = headerTemplate.CreateContent() as View;
                     header.GestureRecognizers.Add(Tap(() => ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, ItemType.Header))));
                 }
-                stack.Children.Add(header);
+                if (isStickyHeader)
+                    stickyHeader.Content = header;
+                else
+                    stack.Children.Add(header);
             }
             if (itemTemplate == null || ItemsSource == null)
                 return;
