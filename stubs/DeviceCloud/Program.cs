@@ -12,8 +12,9 @@ public static class CloudServer
         builder.WebHost.UseUrls(url);
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         builder.Services.Configure<HostOptions>(o => o.ShutdownTimeout = TimeSpan.FromSeconds(2));
-        var app = builder.Build();
         var cloud = new Cloud(seedFile ?? Path.Combine(Path.GetDirectoryName(typeof(CloudServer).Assembly.Location), "seed.json"));
+        builder.Services.AddSingleton(cloud);   // the state, for tests that look at what the server holds
+        var app = builder.Build();
         app.Lifetime.ApplicationStopping.Register(cloud.Dispose);
         app.UseWebSockets();
         Endpoints.Map(app, cloud);
