@@ -7,11 +7,12 @@ namespace alraBex.Tests;
 /// <summary>The account jobs (issue 3): log in, register, reset password, log out, change password, delete account, roles.</summary>
 public class AccountTests
 {
+    /// <summary>The user's open websockets of the global feed (the one StatusUpdater keeps), as the server counts them.</summary>
     static int SocketsOf(Session s, string email)
     {
         var cloud = s.Cloud.Services.GetRequiredService<Cloud>();
         lock (cloud.Gate)
-            return cloud.Conns.Count(c => c.UserId == cloud.FindUser(email)?.Id);
+            return cloud.Conns.Count(c => c.UserId == cloud.FindUser(email)?.Id && c.DeviceId == null);
     }
 
     static void WaitUntil(Func<bool> condition, Func<string> what)

@@ -69,6 +69,7 @@ public class AdminTests
         Assert.Contains("[Edit]", screen);
         s.Do("tap Data");
         Assert.DoesNotContain("[Add]", s.WaitFor("Temperatures"));
+        s.Do("back");   // the Data tab's own websocket stops when the page goes
     }
 
     [Fact]
@@ -89,11 +90,11 @@ public class AdminTests
     }
 
     [Fact]
-    public void APlainUserHasNoDeviceAdminAndTheServerRefusesTheList()
+    public async Task APlainUserHasNoDeviceAdminAndTheServerRefusesTheList()
     {
         using var s = new Session();
         s.LogIn("user@example.com", "User123!");
-        var refused = Assert.ThrowsAsync<Exception>(() => new ApiServices().GetDeviceAdminListAsync(Settings.AccessToken)).Result;
+        var refused = await Assert.ThrowsAsync<Exception>(() => new ApiServices().GetDeviceAdminListAsync(Settings.AccessToken));
         Assert.Equal("Forbidden", refused.Message);
         var menu = s.Do("menu");
         Assert.Contains("Log out", menu);
