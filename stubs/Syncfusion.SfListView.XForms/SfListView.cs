@@ -50,7 +50,8 @@ namespace Syncfusion.ListView.XForms
         View header, swipeView;
         object selectedItem;
         Thickness itemSpacing;
-        volatile bool rebuildQueued, isStickyHeader;
+        volatile bool rebuildQueued;
+        bool isStickyHeader;
 
         public SfListView()
         {
