@@ -13,7 +13,7 @@ public static class CloudServer
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         builder.Services.Configure<HostOptions>(o => o.ShutdownTimeout = TimeSpan.FromSeconds(2));
         var cloud = new Cloud(seedFile ?? Path.Combine(Path.GetDirectoryName(typeof(CloudServer).Assembly.Location), "seed.json"));
-        builder.Services.AddSingleton(cloud);   // tests reach the simulated devices through it
+        builder.Services.AddSingleton(cloud);   // its state, for tests that look at what the server and its devices hold
         var app = builder.Build();
         app.Lifetime.ApplicationStopping.Register(cloud.Dispose);
         app.UseWebSockets();
