@@ -60,12 +60,12 @@ public sealed partial class Phone : IDisposable
         }
     }
 
-    /// <summary>The phone goes to sleep (the app gets OnSleep) and the next Phone may start.</summary>
+    /// <summary>The app is closed: its pages get Disappearing, it gets OnSleep, and the next Phone may start.</summary>
     public void Dispose()
     {
         if (disposed) return;
         disposed = true;
-        try { main.Invoke(() => { App.SendSleep(); return 0; }); main.Settle(100, 1000); }
+        try { main.Invoke(() => { Renderer.Close(); App.SendSleep(); return 0; }); main.Settle(100, 1000); }
         finally { onePhone.Release(); }
     }
 

@@ -223,9 +223,16 @@ static class Renderer
     }
 
     /// <summary>After each main-thread action: pages that left the screen disappear, pages that came on it appear.</summary>
+    /// <summary>The app is closed: the pages on screen leave it, as they do when a phone closes an app.</summary>
+    public static void Close()
+    {
+        foreach (var p in Enumerable.Reverse(appeared)) p.SendDisappearing();
+        appeared = null;
+    }
+
     static void SyncPages()
     {
-        if (Application.Current == null) return;
+        if (Application.Current == null || appeared == null) return;
         var now = new List<Page>();
         Visible(TopPage(), now);
         // A popup (SfPopupLayout's page) lies over the page under it, which stays on screen.
