@@ -186,6 +186,8 @@ static class Renderer
         lock (Dialogs) Dialogs.Clear();
         appeared = new();
         app.DescendantAdded += (_, e) => { if (e.Element is VisualElement v) v.IsPlatformEnabled = true; }; // raised for each descendant
+        // A new main page replaces the old one at once, as a platform's SetPage does: the old pages disappear then.
+        app.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(Application.MainPage)) SyncPages(); };
         Enable(app);
     }
 

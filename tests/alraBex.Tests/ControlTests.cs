@@ -77,7 +77,8 @@ public class ControlTests
     public void PowerPopupOffersTheOtherTwoStatesAndTheDeviceFollows()
     {
         using var session = Open("Home boiler");
-        var popup = session.Do("tap button_auto.svg");
+        session.Do("tap button_auto.svg");
+        var popup = session.WaitFor("PopupPage");
         Assert.Contains("PopupPage", popup);
         Assert.Contains("Power", popup);
         Assert.Contains("<button_on.svg>", popup);
@@ -94,7 +95,8 @@ public class ControlTests
     public void HeatingModePopupOffersTheOtherModesAndTheChoiceIsKept()
     {
         using var session = Open("Home boiler");
-        var popup = session.Do("tap mode_1.svg");
+        session.Do("tap mode_1.svg");
+        var popup = session.WaitFor("PopupPage");
         Assert.Contains("Heating mode", popup);
         foreach (var mode in new[] { "mode_2", "mode_3", "mode_4" }) Assert.Contains($"<{mode}.svg>", popup);
         Assert.DoesNotContain("<mode_1.svg>", popup);
@@ -122,7 +124,8 @@ public class ControlTests
         var screen = session.Phone.Screen();
         foreach (var line in new[] { "54.5˚", "1450", "Sun", "<button_auto.svg>", "3.2", "Energy today" })
             Assert.Contains("\n  " + line + "\n", screen);
-        var popup = session.Do("tap button_auto.svg");
+        session.Do("tap button_auto.svg");
+        var popup = session.WaitFor("PopupPage");
         Assert.Contains("Mode", popup);
         foreach (var mode in new[] { "pv", "ac", "off" }) Assert.Contains($"<button_{mode}.svg>", popup);
         session.Do("tap button_ac.svg");
@@ -130,6 +133,7 @@ public class ControlTests
         Assert.Contains("<button_ac.svg>", screen);
         Assert.Contains("\n  2000\n", screen);
         session.Do("tap button_ac.svg");
+        session.WaitFor("PopupPage");
         session.Do("tap button_off.svg");
         Assert.DoesNotContain("\n  W\n", session.WaitFor("<off.svg>"));   // no power in while off
     }

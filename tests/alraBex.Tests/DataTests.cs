@@ -21,7 +21,7 @@ public class DataTests
     /// <summary>The server's periods (oldest first) of a statistics range, as the owner reads them.</summary>
     static JsonArray Usage(string device, string kind, string range)
     {
-        using var api = ServiceTests.Api("user@example.com", "User123!").Result;
+        using var api = Session.Api("user@example.com", "User123!").Result;
         return JsonNode.Parse(api.GetStringAsync($"/api/Devices/{device}/Statistics/{kind}/{range}").Result).AsArray();
     }
 
@@ -64,7 +64,7 @@ public class DataTests
     {
         using var s = Owner("Home boiler", "Events");
         var screen = s.WaitFor("Power on");
-        using var api = await ServiceTests.Api("user@example.com", "User123!");
+        using var api = await Session.Api("user@example.com", "User123!");
         var records = JsonNode.Parse(await api.GetStringAsync("/api/Devices/SV00000001/Records")).AsArray()
             .OrderByDescending(r => (string)r["TimeStamp"]).ToList();
         int at = 0;

@@ -1,6 +1,5 @@
-using System.Net.Http.Headers;
-using System.Text;
 using System.Text.Json.Nodes;
+using System.Text;
 using DeviceCloud;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -20,14 +19,8 @@ public class DeviceTests
     /// <summary>Another client of the cloud (a user's second phone, a browser): one REST call as that user.</summary>
     internal static HttpResponseMessage Api(string email, string password, HttpMethod method, string path, string json = null)
     {
-        using var http = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("ALRABEX_API")) };
-        var form = new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["grant_type"] = "password", ["username"] = email, ["password"] = password, ["client_id"] = "alraBex"
-        });
-        var token = JsonNode.Parse(http.PostAsync("/connect/token", form).Result.Content.ReadAsStringAsync().Result)["access_token"].ToString();
+        using var http = Session.Api(email, password).Result;
         var request = new HttpRequestMessage(method, path);
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
         if (json != null) request.Content = new StringContent(json, Encoding.UTF8, "application/json");
         return http.Send(request);
     }

@@ -1,6 +1,5 @@
-using System.Diagnostics;
-using System.Net.Http.Headers;
 using System.Text;
+using System.Diagnostics;
 using System.Text.Json.Nodes;
 
 namespace alraBex.Tests;
@@ -32,19 +31,6 @@ public class ServiceTests
         return s.WaitFor("- Winter");
     }
 
-    /// <summary>The REST API as a seed user, for what the user cannot see on the phone.</summary>
-    internal static async Task<HttpClient> Api(string email, string password)
-    {
-        var http = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("ALRABEX_API")) };
-        var token = await http.PostAsync("/connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["grant_type"] = "password", ["username"] = email, ["password"] = password
-        }));
-        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer",
-            (string)JsonNode.Parse(await token.Content.ReadAsStringAsync())["access_token"]);
-        return http;
-    }
-
     static async Task<int> ServerValue(HttpClient api, string path, string label)
     {
         var list = JsonNode.Parse(await api.GetStringAsync(path)).AsArray();
@@ -63,7 +49,7 @@ public class ServiceTests
         s.Do("tap 75 °C");
         s.Do("tap OK");
         Assert.DoesNotContain("[OK]", s.WaitFor("Maximum boiler temperature\n      75"));
-        using var api = await Api("user@example.com", "User123!");
+        using var api = await Session.Api("user@example.com", "User123!");
         Assert.Equal(75, await ServerValue(api, "/api/Devices/SV00000001/Parameters", "Maximum boiler temperature"));
 
         s.Do("tap DHW pump");
@@ -194,7 +180,7 @@ public class ServiceTests
         s.Do("type Name Summer low fan");
         s.Do("tap Save");
         s.WaitFor("- Summer low fan");
-        using var api = await Api("user@example.com", "User123!");
+        using var api = await Session.Api("user@example.com", "User123!");
         Assert.Equal(30, await ServerValue(api, "/api/Devices/SV00000001/Configurations/Summer%20low%20fan", "Fan speed at ignition"));
         Assert.Equal(60, await ServerValue(api, "/api/Devices/SV00000001/Parameters", "Fan speed at ignition")); // the device is untouched
     }

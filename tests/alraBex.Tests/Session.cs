@@ -1,4 +1,6 @@
 using System.Net;
+using System.Net.Http.Headers;
+using System.Text.Json.Nodes;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
 using PhoneHost;
@@ -44,6 +46,19 @@ public sealed class Session : IDisposable
         Do("type Password " + password);
         Do("tap Log in");
         return WaitFor("DeviceList");
+    }
+
+    /// <summary>Another client of the cloud (a second phone, a browser) as a seed user: its REST API with that user's token.</summary>
+    public static async Task<HttpClient> Api(string email, string password)
+    {
+        var http = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("ALRABEX_API")) };
+        var token = await http.PostAsync("/connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["grant_type"] = "password", ["username"] = email, ["password"] = password, ["client_id"] = "alraBex"
+        }));
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer",
+            (string)JsonNode.Parse(await token.Content.ReadAsStringAsync())["access_token"]);
+        return http;
     }
 
     /// <summary>Closes the app and starts it again, as a user would, on the same settings and server.</summary>
