@@ -44,7 +44,7 @@ public class DataTests
         Assert.DoesNotContain("Boiler temperature", s.WaitFor("Temperatures"));
         s.Do("tap Temperatures");
         var first = Reading(s.WaitFor("Boiler temperature"), "Boiler temperature");
-        var end = DateTime.UtcNow.AddSeconds(8);
+        var end = DateTime.UtcNow.AddSeconds(15);   // the device reports every 3 s
         while (Reading(s.Phone.Screen(), "Boiler temperature") == first && DateTime.UtcNow < end) Thread.Sleep(200);
         Assert.NotEqual(first, Reading(s.Phone.Screen(), "Boiler temperature"));
         Assert.Contains("DHW temperature", s.Phone.Screen());

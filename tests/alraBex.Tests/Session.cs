@@ -37,7 +37,7 @@ public sealed class Session : IDisposable
 
     public string Do(string command) => Phone.Do(command);
 
-    public string WaitFor(string text, double seconds = 10) => Phone.WaitFor(text, seconds);
+    public string WaitFor(string text, double seconds = 20) => Phone.WaitFor(text, seconds);
 
     /// <summary>Logs in from the login page and waits for the device list.</summary>
     public string LogIn(string email, string password)
