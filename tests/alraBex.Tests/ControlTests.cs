@@ -144,7 +144,12 @@ public class ControlTests
         using var session = Open("Cottage boiler");
         void Refused(string alert, params string[] taps)
         {
-            foreach (var tap in taps) session.Do("tap " + tap);
+            session.Do("tap " + taps[0]);
+            if (taps.Length > 1)   // the second tap is in the popup the first one opens
+            {
+                session.WaitFor("PopupPage");
+                session.Do("tap " + taps[1]);
+            }
             session.WaitFor("alert: Error: " + alert);
             session.Do("answer OK");
         }

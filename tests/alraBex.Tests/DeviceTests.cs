@@ -90,7 +90,7 @@ public class DeviceTests
         var row = Row(s.WaitFor("Unconfirmed"), "Garage boiler", 6);
         Assert.StartsWith("Garage boiler Unconfirmed", row);
         Assert.Contains("<refresh.svg>", row);
-        var screen = s.WaitFor("Garage boiler\n    <burn.svg>", 12);
+        var screen = s.WaitFor("Garage boiler\n    <burn.svg>");
         Assert.DoesNotContain("Unconfirmed", screen);
         s.Do("tap Garage boiler");
         Assert.Contains("DeviceTabbedPage \"Garage boiler\"", s.WaitFor("DeviceTabbedPage"));
@@ -122,7 +122,7 @@ public class DeviceTests
         Assert.Contains("alert: Send access request: Please make sure the device is connected to WiFi network and is ONLINE.",
             s.WaitFor("alert: Send access request"));
         s.Do("answer Yes");
-        var screen = s.WaitFor("Parents' boiler\n    <burn.svg>", 12);
+        var screen = s.WaitFor("Parents' boiler\n    <burn.svg>");
         Assert.DoesNotContain("Unconfirmed", screen);
     }
 
