@@ -71,7 +71,7 @@ public sealed class MainThreadQueue : SynchronizationContext
     }
 
     /// <summary>Waits until nothing has run on the main thread for quietMs, or maxMs has passed.</summary>
-    public void Settle(int quietMs = 300, int maxMs = 3000)
+    public void Settle(int quietMs = 300, int maxMs = 5000)
     {
         var end = Environment.TickCount64 + maxMs;
         while (Environment.TickCount64 < end
