@@ -1,7 +1,7 @@
 // Stand-in for the device cloud server (not the real service): the websocket /wsDeviceUpdates. Bearer header;
 // "?resArray=1&globalUpdates=2" is the user's feed (updateStatus with all the user's devices on connect, then
 // changes and the service-access / system messages), "?deviceId=X&byDev=1&Lang=xx" one device's sensor rows
-// (updateDeviceData). One text frame per push: {"methodName":"...","arguments":["<payload JSON>"]}.
+// (updateDeviceData, whenever its values change: the app loads them itself first). One text frame per push: {"methodName":"...","arguments":["<payload JSON>"]}.
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -37,7 +37,6 @@ public static class Hub
                     if (!cloud.Devices.TryGetValue(deviceId, out var d)) { c.Response.StatusCode = 404; return; }
                     if (cloud.LinkOf(u, d)?.IsConfirmed != true && !u.Has(Cloud.StaffRoles)) { c.Response.StatusCode = 403; return; }
                     conn.DeviceId = d.DeviceId;
-                    conn.Out.Writer.TryWrite(Cloud.Frame("updateDeviceData", d.InfoDetails));
                 }
                 cloud.Conns.Add(conn);
             }
