@@ -2,6 +2,7 @@
 // SynchronizationContext, Device.PlatformServices, the ticker that drives animations, the system resources, and the
 // work a renderer does for pages: marking elements platform-enabled, sending Appearing/Disappearing to the pages on
 // screen, and keeping the alerts and action sheets a page asks for until they are answered.
+using System.Diagnostics;
 using System.Collections.Concurrent;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -75,9 +76,33 @@ public sealed class MainThreadQueue : SynchronizationContext
     {
         var end = Environment.TickCount64 + maxMs;
         while (Environment.TickCount64 < end
-               && (Volatile.Read(ref pending) > 0 || Environment.TickCount64 - Interlocked.Read(ref lastActivity) < quietMs))
+               && (Volatile.Read(ref pending) > 0 || HttpWatch.Active > 0
+                   || Environment.TickCount64 - Interlocked.Read(ref lastActivity) < quietMs))
             Thread.Sleep(20);
     }
+}
+
+/// <summary>Counts the HTTP requests under way in the process (the app's server calls), from the runtime's own
+/// HttpClient diagnostics, so that a command settles only once the answers it asked for have come back.</summary>
+sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+{
+    static int active;
+    public static int Active => Volatile.Read(ref active);
+    public static void Start() => DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+
+    public void OnNext(DiagnosticListener listener)
+    {
+        if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this);
+    }
+
+    public void OnNext(KeyValuePair<string, object> e)
+    {
+        if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref active);
+        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref active);
+    }
+
+    public void OnCompleted() { }
+    public void OnError(Exception error) { }
 }
 
 /// <summary>Device.PlatformServices of the phone stand-in.</summary>
@@ -168,6 +193,7 @@ static class Renderer
 
     public static void Init(MainThreadQueue main)
     {
+        HttpWatch.Start();
         Device.PlatformServices = new PlatformServices(main);
         Device.Info = new PhoneDeviceInfo();
         Device.SetIdiom(TargetIdiom.Phone);
