@@ -100,7 +100,16 @@ public sealed partial class Phone : IDisposable
             if (verb == "wait")
                 Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)));
             else if (verb is not ("show" or "" or "quit"))
+            {
                 error = main.Invoke(() => Run(verb, rest));
+                // What the user means may still be on its way (an animation, a page being pushed): look again, as a user would.
+                for (var end = Environment.TickCount64 + 5000; error != null && error.StartsWith("no") && Environment.TickCount64 < end;)
+                {
+                    main.Settle();
+                    Thread.Sleep(200);
+                    error = main.Invoke(() => Run(verb, rest));
+                }
+            }
         }
         catch (Exception e)
         {
