@@ -1,4 +1,3 @@
-using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -140,12 +139,7 @@ public class WeeklyTimerTests
     public async Task PullToRefreshReloadsWhatAnotherClientChanged()
     {
         using var session = Open();
-        using var http = new HttpClient { BaseAddress = new Uri(Environment.GetEnvironmentVariable("ALRABEX_API")) };
-        var login = await (await http.PostAsync("/connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["grant_type"] = "password", ["username"] = "user@example.com", ["password"] = "User123!", ["client_id"] = "alraBex"
-        }))).Content.ReadAsStringAsync();
-        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Regex.Match(login, "\"access_token\":\"([^\"]+)\"").Groups[1].Value);
+        using var http = await Session.Api("user@example.com", "User123!");
         const string empty = "{ \"StartTime\": \"0001-01-01T00:00:00\", \"Temp\": 0 }";
         var body = "{ \"Number\": 1, \"IsEnabled\": false, \"WeekDayEnables\": [true, true, true, true, true, true, true], \"WeeklyProgramValues\": "
                    + $"[{{ \"StartTime\": \"2000-01-01T05:45:00\", \"Temp\": 21 }}, {empty}, {empty}, {empty}] }}";
