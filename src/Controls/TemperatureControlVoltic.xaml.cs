@@ -24,7 +24,7 @@ namespace alraBex.Controls
 
 		public static readonly BindableProperty PowerInProperty = BindableProperty.Create(propertyName: "PowerIn", returnType: typeof(int), declaringType: typeof(TemperatureControlVoltic), defaultValue: 0, propertyChanged: null, validateValue: null, defaultValueCreator: null, defaultBindingMode: BindingMode.OneWay);
 
-		public static readonly BindableProperty PowerModeProperty = BindableProperty.Create(propertyName: "PowerMode", returnType: typeof(ModeEnum), declaringType: typeof(TemperatureControlVoltic), defaultValue: ModeEnum.Off, propertyChanged: null, validateValue: null, defaultValueCreator: null, defaultBindingMode: BindingMode.OneWay);
+		public static readonly BindableProperty PowerModeProperty = BindableProperty.Create(propertyName: "PowerMode", returnType: typeof(ModeEnum), declaringType: typeof(TemperatureControlVoltic), defaultValue: ModeEnum.Off, propertyChanged: null, validateValue: null, defaultValueCreator: null, defaultBindingMode: BindingMode.TwoWay);
 
 		public static readonly BindableProperty TempReachedProperty = BindableProperty.Create(propertyName: "TempReached", returnType: typeof(bool), declaringType: typeof(TemperatureControlVoltic), defaultValue: false, propertyChanged: null, validateValue: null, defaultValueCreator: null, defaultBindingMode: BindingMode.OneWay);
 

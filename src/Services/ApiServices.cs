@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 namespace alraBex.Services
 {
     /// <summary>
-    /// REST client of the device cloud (paths and bodies: shared/API.md). A failed call throws
+    /// REST client of the device cloud (paths and bodies: stubs/DeviceCloud/Endpoints.cs). A failed call throws
     /// Exception(StatusCode name), e.g. "Unauthorized" or "Forbidden", which the callers compare;
     /// login, register and create-device throw the server's message text instead.
     /// </summary>

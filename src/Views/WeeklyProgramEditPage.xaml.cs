@@ -77,10 +77,11 @@ namespace alraBex.Views
 
                 if (!success)
                 {
-                    // Restores through the saved reference, so it reaches the right entry even
-                    // after sorting.
+                    // Restores through the saved reference, then sorts again so the array is back
+                    // in the order the list shows.
                     editedProgram.StartTime = oldStartTime;
                     editedProgram.Temp = oldTemp;
+                    _weeklyProgram.SortValues();
                 }
                 else
                 {
@@ -159,6 +160,7 @@ namespace alraBex.Views
                 {
                     editedProgram.StartTime = oldStartTime;
                     editedProgram.Temp = oldTemp;
+                    _weeklyProgram.SortValues();
                 }
                 else
                 {

@@ -1,5 +1,5 @@
-// Stand-in for the device cloud server (not the real service): the sign-in endpoint and the REST calls of
-// shared/API.md. Bodies are read case-insensitively; answers keep the client models' property names.
+// Stand-in for the device cloud server (not the real service): the sign-in endpoint and the REST calls the
+// app makes. Bodies are read case-insensitively; answers keep the client models' property names.
 // Errors carry {"message":"..."} (the token endpoint: {error, error_description}).
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -161,7 +161,7 @@ public static class Endpoints
         });
         On("PUT", "/api/UserDevices/{id}/TimeZone", r =>
         {
-            if (Check(cloud, r, r.R("id"), Need.Manage, out var d, out _) is { } err) return err;
+            if (Check(cloud, r, r.R("id"), Need.Use, out var d, out _) is { } err) return err;
             string tz = Str(r["TimeZoneId"]);
             if (string.IsNullOrEmpty(tz)) return Msg(400, "Time zone is missing");
             cloud.Changed(d, new JsonObject { ["TimeZoneId"] = tz });
@@ -388,7 +388,7 @@ public static class Endpoints
             JsonObject Result(string error) => error == null ? new JsonObject { ["success"] = true } : new JsonObject { ["success"] = false, ["errorMsg"] = error };
             string name = Str(r["parameterCollectionName"]), renamed = Str(r["parameterCollectionNameModified"]);
             var given = (r["ParamValues"] as JsonArray ?? new JsonArray()).Select(x => (Value: Int(x?["Item1"]), ConfIdx: Int(x?["Item2"])))
-                .Where(x => x.Value != null && x.ConfIdx != null && d.Param(x.ConfIdx.Value) != null).ToList();
+                .Where(x => x.Value != null && x.ConfIdx != null && d.Param(x.ConfIdx.Value) is { } p && Invalid(p, x.Value.Value) == null).ToList();
             if (string.IsNullOrEmpty(name)) return Json(Result("Invalid configuration name"));
             Dictionary<int, int> values;
             if (Bool(r["createNew"]))

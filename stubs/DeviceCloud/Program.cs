@@ -1,5 +1,5 @@
 // Stand-in for the device cloud server (not the real service): starts the sign-in service, the REST API of
-// shared/API.md and the /wsDeviceUpdates websocket on a loopback url, with fresh in-memory state seeded
+// Endpoints.cs and the /wsDeviceUpdates websocket on a loopback url, with fresh in-memory state seeded
 // from seed.json. CloudServer.Start serves tests in process; Main runs it until killed.
 using DeviceCloud;
 

@@ -1,6 +1,6 @@
 // Stand-in for the WebSocketManager client packages (not served here): a client websocket that reads
 // one JSON text message per invocation, {"methodName":"...","arguments":["<payload JSON>"]}, and calls
-// the handler registered for the method (wire format: shared/API.md).
+// the handler registered for the method (wire format: stubs/DeviceCloud/Hub.cs).
 using System;
 using System.IO;
 using System.Linq;

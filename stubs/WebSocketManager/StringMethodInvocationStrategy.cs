@@ -1,5 +1,5 @@
 // Stand-in for the WebSocketManager client packages (not served here): the handler table of method
-// invocations pushed by the server (wire format: shared/API.md).
+// invocations pushed by the server (wire format: stubs/DeviceCloud/Hub.cs).
 using System;
 using System.Collections.Generic;
 

@@ -132,7 +132,9 @@ public class ControlTests
         screen = session.WaitFor("Grid");
         Assert.Contains("<button_ac.svg>", screen);
         Assert.Contains("\n  2000\n", screen);
-        session.Do("tap button_ac.svg");
+        DeviceTests.Api("friend@example.com", "Friend123!", HttpMethod.Put, "/api/Devices/VT00000001/Mode", "{\"Value\":2}").EnsureSuccessStatusCode();
+        session.WaitFor("<button_pv.svg>");   // the button follows the device after a pick
+        session.Do("tap button_pv.svg");
         session.WaitFor("PopupPage");
         session.Do("tap button_off.svg");
         Assert.DoesNotContain("\n  W\n", session.WaitFor("<off.svg>"));   // no power in while off

@@ -63,7 +63,7 @@ public class DeviceTests
         Assert.Contains("Water heater <sun.svg>", Row(screen, "Water heater"));
 
         Api("user@example.com", "User123!", HttpMethod.Put, "/api/Devices/SV00000001/LogicPower", "{\"Value\":0}").EnsureSuccessStatusCode();
-        Assert.Contains("Home boiler <off.svg> <events_off.svg>", Row(s.WaitFor("off.svg"), "Home boiler"));
+        s.WaitFor("Home boiler\n    <off.svg>\n    <events_off.svg>");   // both icons of the one push
 
         var cloud = s.Cloud.Services.GetRequiredService<Cloud>();
         lock (cloud.Gate)
@@ -171,7 +171,11 @@ public class DeviceTests
         Api("user@example.com", "User123!", HttpMethod.Delete, "/api/UserDevices/VT00000001").EnsureSuccessStatusCode();
         s.LogIn("friend@example.com", "Friend123!");
         s.WaitFor("Parents' water heater");
-        var screen = OpenEdit(s, "Parents' water heater");
+        OpenEdit(s, "Parents' water heater");
+        s.Do("type Name Mum's heater");   // a shared user's rename
+        s.Do("tap Save");
+        s.WaitFor("DeviceTabbedPageVoltic \"Mum's heater\"");
+        var screen = s.Do("tap Edit");
         Assert.Contains("[Claim ownership]", screen);
         Assert.DoesNotContain("[Users]", screen);
         s.Do("tap Claim ownership");

@@ -183,6 +183,10 @@ public class ServiceTests
         using var api = await Session.Api("user@example.com", "User123!");
         Assert.Equal(30, await ServerValue(api, "/api/Devices/SV00000001/Configurations/Summer%20low%20fan", "Fan speed at ignition"));
         Assert.Equal(60, await ServerValue(api, "/api/Devices/SV00000001/Parameters", "Fan speed at ignition")); // the device is untouched
+        s.Do("tap Summer low fan");
+        s.Do("answer Load");
+        s.Do("answer OK");
+        s.WaitFor("Successfully loaded configuration");
     }
 
     [Fact]

@@ -132,6 +132,19 @@ public class WeeklyTimerTests
         session.Do("tap Save");
         session.WaitFor("alert: Error: Error");
         session.Do("answer OK");
+        session.Do("tap 06:00");
+        session.Do("tap Remove");
+        session.WaitFor("alert: Error: Error");
+        session.Do("answer OK");
+        Assert.Contains("Entry: 06:00", session.Do("tap 06:00"));   // the periods are back in the order shown
+        session.Do("tap ▲");   // 09:00, past 08:30
+        session.Do("tap ▲");
+        session.Do("tap ▲");
+        session.Do("tap Save");
+        session.WaitFor("alert: Error: Error");
+        session.Do("answer OK");
+        Assert.Contains("Entry: 08:30", session.Do("tap 08:30"));
+        session.Do("tap Cancel");
         Assert.Contains("\n      22.5º\n      06:00\n", Program(Reopen(session, "Cottage boiler"), 1));
     }
 
