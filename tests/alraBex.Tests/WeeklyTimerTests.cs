@@ -121,28 +121,24 @@ public class WeeklyTimerTests
     public void FailedCallsRevertWithTheirAlert()
     {
         using var session = Open("Cottage boiler");   // offline: the cloud refuses every change
-        session.Do("tap checkbox_checked.svg");
-        session.WaitFor("alert: Error: Error");
-        Assert.StartsWith("    <checkbox_checked.svg>", Program(session.Do("answer OK"), 1));
-        session.Do("tap Sa");
-        session.WaitFor("alert: Error: Error");
-        Assert.Equal("checkbox_unchecked", Day(Program(session.Do("answer OK"), 1), "Sa"));
+        string Refused(string tap)   // the tap, its alert answered: the screen after it
+        {
+            session.Do(tap);
+            session.WaitFor("alert: Error: Error");
+            return session.Do("answer OK");
+        }
+        Assert.StartsWith("    <checkbox_checked.svg>", Program(Refused("tap checkbox_checked.svg"), 1));
+        Assert.Equal("checkbox_unchecked", Day(Program(Refused("tap Sa"), 1), "Sa"));
         session.Do("tap 06:00");
         session.Do("tap +");
-        session.Do("tap Save");
-        session.WaitFor("alert: Error: Error");
-        session.Do("answer OK");
+        Refused("tap Save");
         session.Do("tap 06:00");
-        session.Do("tap Remove");
-        session.WaitFor("alert: Error: Error");
-        session.Do("answer OK");
+        Refused("tap Remove");
         Assert.Contains("Entry: 06:00", session.Do("tap 06:00"));   // the periods are back in the order shown
         session.Do("tap ▲");   // 09:00, past 08:30
         session.Do("tap ▲");
         session.Do("tap ▲");
-        session.Do("tap Save");
-        session.WaitFor("alert: Error: Error");
-        session.Do("answer OK");
+        Refused("tap Save");
         Assert.Contains("Entry: 08:30", session.Do("tap 08:30"));
         session.Do("tap Cancel");
         Assert.Contains("\n      22.5º\n      06:00\n", Program(Reopen(session, "Cottage boiler"), 1));
