@@ -250,7 +250,6 @@ static class Renderer
         return chain;
     }
 
-    /// <summary>After each main-thread action: pages that left the screen disappear, pages that came on it appear.</summary>
     /// <summary>The app is closed: the pages on screen leave it, as they do when a phone closes an app.</summary>
     public static void Close()
     {
@@ -258,6 +257,7 @@ static class Renderer
         appeared = null;
     }
 
+    /// <summary>After each main-thread action: pages that left the screen disappear, pages that came on it appear.</summary>
     static void SyncPages()
     {
         if (Application.Current == null || appeared == null) return;

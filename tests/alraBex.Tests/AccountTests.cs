@@ -53,10 +53,7 @@ public class AccountTests
     public void WrongPasswordAndTakenEmailShowTheServersTextOnTheirPage()
     {
         using var s = new Session();
-        s.Do("type Email user@example.com");
-        s.Do("type Password nope");
-        s.Do("tap Log in");
-        Assert.Contains("LoginPage", s.WaitFor("Invalid user name or password"));
+        Assert.Contains("LoginPage", s.LogIn("user@example.com", "nope", "Invalid user name or password"));
 
         s.Do("tap Register new account");
         s.Do("type Email friend@example.com");
@@ -77,9 +74,7 @@ public class AccountTests
         s.Do("tap Register");
         s.WaitFor("DeviceList");
         Assert.Equal("new@example.com", Settings.Username);
-        s.Do("menu");
-        s.Do("tap Log out");
-        Assert.Contains("DeviceList", s.LogIn("new@example.com", "Secret1!"));
+        Assert.Contains("DeviceList", DeviceTests.LogOutAndIn(s, "new@example.com", "Secret1!"));
     }
 
     [Fact]
@@ -131,12 +126,7 @@ public class AccountTests
         s.WaitFor("alert: Success: Password changed successfully");
         s.Do("answer OK");
         s.WaitFor("AccountSettingsPage");
-        s.Do("menu");
-        s.Do("tap Log out");
-        s.Do("type Email user@example.com");
-        s.Do("type Password User123!");
-        s.Do("tap Log in");
-        s.WaitFor("Invalid user name or password");
+        DeviceTests.LogOutAndIn(s, "user@example.com", "User123!", "Invalid user name or password");
         Assert.Contains("MenuPage", s.LogIn("user@example.com", "Changed9!"));
     }
 
@@ -154,9 +144,7 @@ public class AccountTests
         s.WaitFor("alert: Error: Failed to change password");
         s.Do("answer OK");
         Assert.Contains("ChangePasswordPage", s.Do("show"));
-        s.Do("menu");
-        s.Do("tap Log out");
-        Assert.Contains("MenuPage", s.LogIn("user@example.com", "User123!"));
+        Assert.Contains("MenuPage", DeviceTests.LogOutAndIn(s, "user@example.com", "User123!"));
     }
 
     [Fact]
@@ -173,10 +161,7 @@ public class AccountTests
         Assert.Contains("All your settings will be lost", s.Do("show"));
         s.Do("answer Yes");
         s.WaitFor("LoginPage");
-        s.Do("type Email friend@example.com");
-        s.Do("type Password Friend123!");
-        s.Do("tap Log in");
-        s.WaitFor("Invalid user name or password");
+        s.LogIn("friend@example.com", "Friend123!", "Invalid user name or password");
     }
 
     [Fact]

@@ -9,11 +9,7 @@ public class DataTests
 {
     static Session Owner(string device, string tab)
     {
-        var s = new Session();
-        s.LogIn("user@example.com", "User123!");
-        s.WaitFor(device);
-        s.Do("tap " + device);
-        s.WaitFor("tabs:");
+        var s = ControlTests.Open(device);
         s.Do("tap " + tab);
         return s;
     }

@@ -37,15 +37,15 @@ public class DeviceTests
         }
     }
 
-    internal static string LogOutAndIn(Session s, string email, string password)
+    internal static string LogOutAndIn(Session s, string email, string password, string expect = "DeviceList")
     {
         s.Do("menu");
         s.Do("tap Log out");
         s.WaitFor("LoginPage");
-        return s.LogIn(email, password);
+        return s.LogIn(email, password, expect);
     }
 
-    static string OpenEdit(Session s, string device)
+    internal static string OpenEdit(Session s, string device)
     {
         s.Do("tap " + device);
         s.WaitFor("[Edit]");

@@ -7,28 +7,22 @@ namespace alraBex.Tests;
 /// <summary>Service parameters, service access, saved configurations and firmware update (issue 7).</summary>
 public class ServiceTests
 {
-    static Session Owner()
+    /// <summary>Logs in as the owner and opens a boiler's parameter list from its details' gear icon.</summary>
+    static Session OpenParameters(string device = "Home boiler")
     {
-        var s = new Session();
-        s.LogIn("user@example.com", "User123!");
+        var s = ControlTests.Open(device);
+        s.WaitFor("settings.svg");
+        s.Do("tap settings.svg");
+        s.WaitFor("Burner");
         return s;
     }
 
-    /// <summary>Opens a boiler's parameter list from its details' gear icon.</summary>
-    static string OpenParameters(Session s, string device = "Home boiler")
+    static Session OpenConfigurations()
     {
-        s.WaitFor(device);
-        s.Do("tap " + device);
-        s.WaitFor("settings.svg");
-        s.Do("tap settings.svg");
-        return s.WaitFor("Burner");
-    }
-
-    static string OpenConfigurations(Session s)
-    {
-        OpenParameters(s);
+        var s = OpenParameters();
         s.Do("tap Configurations");
-        return s.WaitFor("- Winter");
+        s.WaitFor("- Winter");
+        return s;
     }
 
     static async Task<int> ServerValue(HttpClient api, string path, string label)
@@ -40,8 +34,7 @@ public class ServiceTests
     [Fact]
     public async Task ChangeAParameterWithThePicker()
     {
-        using var s = Owner();
-        OpenParameters(s);
+        using var s = OpenParameters();
         s.Do("tap Boiler");
         var picker = s.Do("tap Maximum boiler temperature");
         Assert.Contains("> 80 °C", picker);
@@ -69,8 +62,7 @@ public class ServiceTests
     [Fact]
     public void ParameterRulesOnAnOfflineDevice()
     {
-        using var s = Owner();
-        OpenParameters(s, "Cottage boiler");
+        using var s = OpenParameters("Cottage boiler");
         s.Do("tap Boiler");
         s.Do("tap Maximum boiler temperature");
         s.Do("tap 70 °C");
@@ -134,8 +126,7 @@ public class ServiceTests
     [Fact]
     public void SaveTheParametersAsAConfiguration()
     {
-        using var s = Owner();
-        OpenConfigurations(s);
+        using var s = OpenConfigurations();
         s.Do("type Name Low fan");
         s.Do("tap Save");
         var list = s.WaitFor("- Low fan");
@@ -148,8 +139,7 @@ public class ServiceTests
     [Fact]
     public void LoadASavedConfiguration()
     {
-        using var s = Owner();
-        OpenConfigurations(s);
+        using var s = OpenConfigurations();
         Assert.Contains("action sheet: Summer [Edit][Load][Delete][Cancel]", s.Do("tap Summer"));
         Assert.Contains("Are you sure you wish to load configuration : Summer", s.Do("answer Load"));
         s.Do("answer OK");
@@ -164,8 +154,7 @@ public class ServiceTests
     [Fact]
     public async Task EditASavedConfiguration()
     {
-        using var s = Owner();
-        OpenConfigurations(s);
+        using var s = OpenConfigurations();
         s.Do("tap Summer");
         s.Do("answer Edit");
         s.WaitFor("Edit Summer");
@@ -192,21 +181,19 @@ public class ServiceTests
     [Fact]
     public void DeleteASavedConfiguration()
     {
-        using var s = Owner();
-        OpenConfigurations(s);
+        using var s = OpenConfigurations();
         s.Do("tap Winter");
         Assert.Contains("Are you sure you wish to delete configuration : Winter", s.Do("answer Delete"));
         s.Do("answer OK");
-        for (var end = DateTime.UtcNow.AddSeconds(5); s.Phone.Screen().Contains("- Winter") && DateTime.UtcNow < end;) Thread.Sleep(100);
-        Assert.DoesNotContain("- Winter", s.Phone.Screen());
-        Assert.Contains("- Summer", s.Phone.Screen());
+        var screen = DeviceTests.WaitGone(s, "- Winter", 5);
+        Assert.DoesNotContain("- Winter", screen);
+        Assert.Contains("- Summer", screen);
     }
 
     [Fact]
     public void UpdateFirmware()
     {
-        using var s = Owner();
-        OpenConfigurations(s);
+        using var s = OpenConfigurations();
         s.Do("tap Update");
         var modules = s.WaitFor("Controller");
         Assert.Contains("1.6\n    [Update] (disabled)", modules);

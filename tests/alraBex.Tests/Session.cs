@@ -39,13 +39,13 @@ public sealed class Session : IDisposable
 
     public string WaitFor(string text, double seconds = 20) => Phone.WaitFor(text, seconds);
 
-    /// <summary>Logs in from the login page and waits for the device list.</summary>
-    public string LogIn(string email, string password)
+    /// <summary>Logs in from the login page and waits for the device list (or for what a refused login shows).</summary>
+    public string LogIn(string email, string password, string expect = "DeviceList")
     {
         Do("type Email " + email);
         Do("type Password " + password);
         Do("tap Log in");
-        return WaitFor("DeviceList");
+        return WaitFor(expect);
     }
 
     /// <summary>Another client of the cloud (a second phone, a browser) as a seed user: its REST API with that user's token.</summary>

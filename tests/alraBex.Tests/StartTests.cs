@@ -40,10 +40,8 @@ public class StartTests
     public void LoginWithoutServerShowsTheErrorOnThePage()
     {
         using var session = new Session(withCloud: false);
-        session.Do("type Email user@example.com");
-        session.Do("type Password secret");
-        var screen = session.Do("tap Log in");
-        Assert.Contains("Connection refused", session.WaitFor("Connection refused"));
+        var screen = session.LogIn("user@example.com", "secret", "Connection refused");
+        Assert.Contains("Connection refused", screen);
         Assert.Contains("LoginPage", screen);
     }
 }

@@ -18,9 +18,7 @@ public class UserTests
     static string OpenUsers(Session s, string device)
     {
         s.WaitFor(device);
-        s.Do("tap " + device);
-        s.WaitFor("[Edit]");
-        s.Do("tap Edit");
+        OpenEdit(s, device);
         s.WaitFor("[Users]");
         s.Do("tap Users");
         return s.WaitFor("Current users\n  - ");
@@ -117,27 +115,26 @@ public class UserTests
     public void ServiceAccessOpensOrForbidsTheUsersParameterPage()
     {
         using var s = new Session();
+        string FriendsSettings(string text)   // the friend's parameter page of the water heater
+        {
+            LogOutAndIn(s, Friend, FriendPwd);
+            s.WaitFor("Parents' water heater");
+            s.Do("tap Parents' water heater");
+            s.WaitFor("Settings");
+            s.Do("tap Settings");
+            return s.WaitFor(text);
+        }
         s.LogIn(User, UserPwd);
         OpenUsers(s, "Water heater");
         Pick(s, Friend, "Allow service access");
         s.WaitFor("- friend@example.com\n    Service access");
-        LogOutAndIn(s, Friend, FriendPwd);
-        s.WaitFor("Parents' water heater");
-        s.Do("tap Parents' water heater");
-        s.WaitFor("Settings");
-        s.Do("tap Settings");
-        Assert.Contains("Tank", s.WaitFor("Grid"));
+        Assert.Contains("Tank", FriendsSettings("Grid"));
 
         LogOutAndIn(s, User, UserPwd);
         OpenUsers(s, "Water heater");
         Pick(s, Friend, "Remove service access");
         s.WaitFor("- friend@example.com\n    User");
-        LogOutAndIn(s, Friend, FriendPwd);
-        s.WaitFor("Parents' water heater");
-        s.Do("tap Parents' water heater");
-        s.WaitFor("Settings");
-        s.Do("tap Settings");
-        Assert.DoesNotContain("Tank", s.WaitFor("Forbidden"));
+        Assert.DoesNotContain("Tank", FriendsSettings("Forbidden"));
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.Text;
 using System.Text.RegularExpressions;
 
 namespace alraBex.Tests;
@@ -145,14 +144,13 @@ public class WeeklyTimerTests
     }
 
     [Fact]
-    public async Task PullToRefreshReloadsWhatAnotherClientChanged()
+    public void PullToRefreshReloadsWhatAnotherClientChanged()
     {
         using var session = Open();
-        using var http = await Session.Api("user@example.com", "User123!");
         const string empty = "{ \"StartTime\": \"0001-01-01T00:00:00\", \"Temp\": 0 }";
         var body = "{ \"Number\": 1, \"IsEnabled\": false, \"WeekDayEnables\": [true, true, true, true, true, true, true], \"WeeklyProgramValues\": "
                    + $"[{{ \"StartTime\": \"2000-01-01T05:45:00\", \"Temp\": 21 }}, {empty}, {empty}, {empty}] }}";
-        Assert.True((await http.PutAsync("/api/Devices/SV00000001/WeeklyPrograms/1", new StringContent(body, Encoding.UTF8, "application/json"))).IsSuccessStatusCode);
+        Assert.True(DeviceTests.Api("user@example.com", "User123!", HttpMethod.Put, "/api/Devices/SV00000001/WeeklyPrograms/1", body).IsSuccessStatusCode);
         Assert.Contains("06:00", Program(session.Phone.Screen(), 1));
         session.Do("pull");
         var program = Program(session.WaitFor("05:45"), 1);
