@@ -76,7 +76,7 @@ public sealed class MainThreadQueue : SynchronizationContext
     {
         var end = Environment.TickCount64 + maxMs;
         while (Environment.TickCount64 < end
-               && (Volatile.Read(ref pending) > 0 || HttpWatch.Active > 0
+               && (Volatile.Read(ref pending) > 0 || HttpWatch.Active > 0 || PhoneTicker.Running
                    || Environment.TickCount64 - Interlocked.Read(ref lastActivity) < quietMs))
             Thread.Sleep(20);
     }
@@ -167,9 +167,14 @@ sealed class AppStore : IIsolatedStorageFile
 sealed class PhoneTicker(MainThreadQueue main) : Ticker
 {
     Timer timer;
-    protected override void EnableTimer() =>
+    /// <summary>An animation is running: a command is not done before it ends, however late its ticks come.</summary>
+    public static volatile bool Running;
+    protected override void EnableTimer()
+    {
+        Running = true;
         timer ??= new Timer(_ => main.Enqueue(() => SendSignals()), null, 16, 16);
-    protected override void DisableTimer() { timer?.Dispose(); timer = null; }
+    }
+    protected override void DisableTimer() { Running = false; timer?.Dispose(); timer = null; }
 }
 
 sealed class PhoneDeviceInfo : DeviceInfo
