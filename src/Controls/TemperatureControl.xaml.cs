@@ -342,8 +342,8 @@ namespace alraBex.Controls
                 // to listeners as well.
                 this.NumericUpDown.Value = SetTemperature;
                 // Changing the target can change whether the spinner is visible, since visibility
-                // depends on the all-zero check.
-                SetControlsFromSetTemp();
+                // depends on the all-zero check; in external thermostat mode it stays hidden.
+                SetControlsFromExtThermState();
             }
             else if (propertyName == SetTempMinProperty.PropertyName)
             {
@@ -355,7 +355,7 @@ namespace alraBex.Controls
             }
             else if (propertyName == SetTemperatureEnabledProperty.PropertyName)
             {
-                SetControlsFromSetTemp();
+                SetControlsFromExtThermState();
             }
             else if (propertyName == ExternalThermEnabledProperty.PropertyName)
             {

@@ -52,17 +52,17 @@ namespace alraBex.Controls
             if (!IsModifiable) return;
             if (sender == imgPlus)
             {
-                // The bound is checked before stepping, so Value can pass Maximum by up to one
-                // Increment; with Maximum 10, Increment 3 and Value 9, a tap gives 12.
+                // A step that would pass Maximum stops at it; with Maximum 10, Increment 3 and
+                // Value 9, a tap gives 10.
                 if (Value >= Maximum) return;
-                Value = Value + Increment;
+                Value = Math.Min(Value + Increment, Maximum);
             }
 
             else
             {
-                // The same holds for Minimum: Value can drop below it by up to one Increment.
+                // The same holds for Minimum: a step stops at it.
                 if (Value <= Minimum) return;
-                Value = Value - Increment;
+                Value = Math.Max(Value - Increment, Minimum);
             }
 
             // Each tap changes Value at once, but OnValueChanged fires only once taps stop for 500

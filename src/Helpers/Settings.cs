@@ -42,12 +42,13 @@ namespace alraBex.Helpers
         }
 
         /// <summary>
-        /// Clears only the token and user name. Password, roles and group settings stay stored.
+        /// Clears the token, user name and password. Roles and group settings stay stored.
         /// </summary>
         public static void Logout()
         {
             AccessToken = "";
             Username = "";
+            Password = "";
         }
 
         public static string AccessToken

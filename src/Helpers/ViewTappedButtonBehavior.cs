@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using Xamarin.Forms;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace alraBex.Helpers
 {
@@ -84,7 +85,11 @@ namespace alraBex.Helpers
             bindable.BindingContextChanged -= OnBindingContextChanged;
             AssociatedObject = null;
 
-            if (bindable.GestureRecognizers.FirstOrDefault() is TapGestureRecognizer tapGestureRecognizer)
+            if (bindable is Button buttonFormsElement)
+                buttonFormsElement.Clicked -= View_Tapped;
+            else if (bindable is Switch switchFormsElement)
+                switchFormsElement.Toggled -= View_Tapped;
+            else if (bindable.GestureRecognizers.FirstOrDefault() is TapGestureRecognizer tapGestureRecognizer)
                 tapGestureRecognizer.Tapped -= View_Tapped;
 
             base.OnDetachingFrom(bindable);
@@ -113,44 +118,45 @@ namespace alraBex.Helpers
                     else if (this.AnimationType == AnimationType.ScaleMultiple)
                     {
                         // Unlike Scale, this is not awaited. The flag clears and the command runs
-                        // at once, so quick repeated taps can each start another scale pulse.
+                        // at once, so quick repeated taps can each start another scale pulse. The
+                        // way back starts on the main thread.
                         _ = view.ScaleTo(SCALE_TO_SIZE, SCALE_TO_MS, Easing.CubicIn)
-                            .ContinueWith(_ => view.ScaleTo(1, SCALE_BACK_MS, Easing.CubicOut));
+                            .ContinueWith(_ => view.ScaleTo(1, SCALE_BACK_MS, Easing.CubicOut), TaskScheduler.FromCurrentSynchronizationContext());
                     }
                     else if (this.AnimationType == AnimationType.Scale)
                     {
-                        await view.ScaleTo(SCALE_TO_SIZE, SCALE_TO_MS, Easing.CubicIn)
-                            .ContinueWith(_ => view.ScaleTo(1, SCALE_BACK_MS, Easing.CubicOut));
+                        await view.ScaleTo(SCALE_TO_SIZE, SCALE_TO_MS, Easing.CubicIn);
+                        await view.ScaleTo(1, SCALE_BACK_MS, Easing.CubicOut);
                     }
                     else if (this.AnimationType == AnimationType.Rotate)
                     {
                         // Rotation is reset to 0 after the 360° turn. Otherwise the next
                         // RotateTo(360) would start at 360 and not move.
-                        await view.RotateTo(360, SCALE_BACK_MS)
-                            .ContinueWith(_ => view.Rotation = 0);
+                        await view.RotateTo(360, SCALE_BACK_MS);
+                        view.Rotation = 0;
                     }
                     else if (this.AnimationType == AnimationType.FlipHorizontal)
                     {
-                        await view.RotateYTo(90, 200)
-                            .ContinueWith(_ => view.RotateYTo(0, 200));
+                        await view.RotateYTo(90, 200);
+                        await view.RotateYTo(0, 200);
                     }
                     else if (this.AnimationType == AnimationType.FlipVertical)
                     {
-                        await view.RotateXTo(90, 200)
-                            .ContinueWith(_ => view.RotateXTo(0, 200));
+                        await view.RotateXTo(90, 200);
+                        await view.RotateXTo(0, 200);
                     }
                     else if (this.AnimationType == AnimationType.Shake)
                     {
                         // The shake swings shrink from 15 to 10 to 5 units, taking 6 steps of 50
                         // ms each (300 ms). TranslationX then returns to 0 so the view ends at its
                         // resting position.
-                        await view.TranslateTo(-15, 0, 50)
-                            .ContinueWith(_ => view.TranslateTo(15, 0, 50))
-                            .ContinueWith(_ => view.TranslateTo(-10, 0, 50))
-                            .ContinueWith(_ => view.TranslateTo(10, 0, 50))
-                            .ContinueWith(_ => view.TranslateTo(-5, 0, 50))
-                            .ContinueWith(_ => view.TranslateTo(5, 0, 50))
-                            .ContinueWith(_ => view.TranslationX = 0);
+                        await view.TranslateTo(-15, 0, 50);
+                        await view.TranslateTo(15, 0, 50);
+                        await view.TranslateTo(-10, 0, 50);
+                        await view.TranslateTo(10, 0, 50);
+                        await view.TranslateTo(-5, 0, 50);
+                        await view.TranslateTo(5, 0, 50);
+                        view.TranslationX = 0;
                     }
                 }
                 finally
