@@ -40,9 +40,9 @@ namespace alraBex.Services
             catch { }
             finally
             {
-                _connection = null;
+                // The connection and wsConnecting are left to the loop, which clears them when it
+                // ends; clearing them here would let Connect start a second loop beside it.
                 wsConnected = false;
-                wsConnecting = false;
             }
         }
 
@@ -55,7 +55,7 @@ namespace alraBex.Services
         public static async void WaitReconnect()
         {
             // Waits at most 9 polls of 10 ms (about 90 ms) for a pending connect to settle, then
-            // connects regardless.
+            // calls Connect regardless; a loop still running then reconnects by itself.
             var delayCount = 10;
             while (wsConnecting && --delayCount > 0)
                 await Task.Delay(10);
@@ -65,7 +65,9 @@ namespace alraBex.Services
         public static void Connect()
         {
             requestDiconnect = false;
-            if (!wsConnecting || !(_connection?.IsWebSocketOpen ?? false))
+            // A loop that is still running (connecting, open or waiting) carries on with the
+            // cleared flag, so a second one is started only when none runs.
+            if (!wsConnecting && !(_connection?.IsWebSocketOpen ?? false))
             {
                 ConnectToWebSocket();
             }
@@ -102,7 +104,7 @@ namespace alraBex.Services
         private static async void ConnectToWebSocket()
         {
             // Keeps retrying until requestDiconnect is set. Exceptions from an attempt are
-            // swallowed so the loop carries on.
+            // swallowed, and the loop carries on after the same two seconds.
             while (!requestDiconnect)
             {
                 wsConnecting = true;
@@ -121,7 +123,11 @@ namespace alraBex.Services
                         await Task.Delay(2000);
 
                 }
-                catch { }
+                catch
+                {
+                    if (!requestDiconnect)
+                        await Task.Delay(2000);
+                }
                 finally
                 {
                     _connection = null;

@@ -58,14 +58,15 @@ namespace alraBex.ViewModels
             {
                 _isOwner = value;
                 NotifyPropertyChanged(nameof(IsOwner));
+                NotifyPropertyChanged(nameof(IsNotOwner));
+                NotifyPropertyChanged(nameof(FontColor));
                 NotifyPropertyChanged(nameof(ConfirmedString));
                 NotifyPropertyChanged(nameof(DeviceUserEnums));
             }
         }
 
         /// <summary>
-        /// IsNotOwner gets no notification of its own when IsOwner changes; FontColor gets none
-        /// either.
+        /// Raised with IsOwner, as is FontColor.
         /// </summary>
         public bool IsNotOwner
         {

@@ -34,11 +34,11 @@ namespace alraBex.ViewModels
         string _errorMessage;
         public string ErrorMessage { get { return _errorMessage; } set { _errorMessage = value; NotifyPropertyChanged("ErrorMessage"); } }
         /// <summary>
-        /// Write-only: while reconnecting, IsError and IsReconnecting are raised after a 2000 ms
-        /// delay so brief reconnects do not flash the error view; clearing raises them with no
-        /// delay.
+        /// Write-only: while reconnecting, IsError, IsSuccess and IsReconnecting are raised after a
+        /// 2000 ms delay so brief reconnects do not flash the error view; clearing raises them with
+        /// no delay.
         /// </summary>
-        public bool IsReconnecting { set { int delay = value ? 2000 : 0; ErrorMessage = value ? ResourceHelper.GetText("Connecting...") : ""; _isError = value; NotifyPropertyChangedDelayed("IsReconnecting", delay); NotifyPropertyChangedDelayed("IsError", delay); } }
+        public bool IsReconnecting { set { int delay = value ? 2000 : 0; ErrorMessage = value ? ResourceHelper.GetText("Connecting...") : ""; _isError = value; NotifyPropertyChangedDelayed("IsReconnecting", delay); NotifyPropertyChangedDelayed("IsError", delay); NotifyPropertyChangedDelayed("IsSuccess", delay); } }
         string _deviceId;      
 
         IList<SollaVioRecord> _sollaVioRecordList;

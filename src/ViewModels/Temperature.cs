@@ -41,9 +41,9 @@ namespace alraBex.ViewModels
         {
             if (isError) return "--.-";
             if (isDisabled) return "";
-            // The absolute remainder keeps one sign: -15 prints "-1.5"; values between -0.9 and
-            // -0.1 print without a minus, e.g. -5 gives "0.5".
-            return string.Format("{0}.{1}", tempTenth / 10, Math.Abs(tempTenth % 10));
+            // The sign is written once, before both absolute parts: -15 prints "-1.5" and -5
+            // prints "-0.5".
+            return string.Format("{0}{1}.{2}", tempTenth < 0 ? "-" : "", Math.Abs(tempTenth / 10), Math.Abs(tempTenth % 10));
         }
 
         public enum TypeEnum

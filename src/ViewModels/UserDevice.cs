@@ -89,6 +89,7 @@ namespace alraBex.ViewModels
                 _logicPowerString = value;
                 NotifyPropertyChanged("LogicPowerString");
                 NotifyPropertyChanged("LogicPowerImageFile");
+                NotifyPropertyChanged("ListLogicPowerImageFile");
             }
         }
 
@@ -126,7 +127,7 @@ namespace alraBex.ViewModels
         /// The stored kW text is shown only while PowerCurrent is above zero, wrapped in brackets,
         /// e.g. "(12)"; otherwise an empty string.
         /// </summary>
-        public string PowerCurrentKW { get => PowerCurrentKWVisible ? "(" + _powerCurrentKW + ")" : ""; set => _powerCurrentKW = value; }
+        public string PowerCurrentKW { get => PowerCurrentKWVisible ? "(" + _powerCurrentKW + ")" : ""; set { _powerCurrentKW = value; NotifyPropertyChanged("PowerCurrentKW"); } }
 
         public bool PowerCurrentKWVisible { get => PowerCurrent > 0; }
 
@@ -593,6 +594,8 @@ namespace alraBex.ViewModels
                 NotifyPropertyChanged("IsErrorState");
                 NotifyPropertyChanged("DisplayError");
                 NotifyPropertyChanged("IsOffline");
+                NotifyPropertyChanged("ShowLastActive");
+                NotifyPropertyChanged("ShowOnline");
                 NotifyPropertyChanged("ListConnectionStateImageFile");
             }
         }
@@ -604,8 +607,8 @@ namespace alraBex.ViewModels
         public bool HasError
         {
             // The thermostat-off description is not counted as an error, so it never shows the
-            // error banner.
-            get => _hasError && !ErrorThermostat.Contains(ErrorDesc);
+            // error banner; an error without a description is.
+            get => _hasError && (ErrorDesc == null || !ErrorThermostat.Contains(ErrorDesc));
             set
             {
 
@@ -644,6 +647,9 @@ namespace alraBex.ViewModels
                 _errorDesc = value;
                 NotifyPropertyChanged("ErrorDesc");
                 NotifyPropertyChanged("ErrorDescTranslated");
+                NotifyPropertyChanged("HasError");
+                NotifyPropertyChanged("IsErrorState");
+                NotifyPropertyChanged("DisplayError");
             }
         }
         /// <summary>

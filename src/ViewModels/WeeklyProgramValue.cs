@@ -54,6 +54,7 @@ namespace alraBex.ViewModels
             {
                 _temperature = value;
                 NotifyPropertyChanged(nameof(Temp));
+                NotifyPropertyChanged(nameof(ColorBackground));
             }
         }
 
@@ -103,6 +104,7 @@ namespace alraBex.ViewModels
                 }
                 NotifyPropertyChanged(nameof(IsOn));
                 NotifyPropertyChanged(nameof(Temp));
+                NotifyPropertyChanged(nameof(ColorBackground));
 
                 NotifyPropertyChanged(nameof(IsOff));
             }
@@ -121,7 +123,7 @@ namespace alraBex.ViewModels
 
         /// <summary>
         /// Midnight means an unused slot and sorts after every used one. Two midnight entries
-        /// return -1 both ways, so their relative order is not stable.
+        /// compare equal.
         /// </summary>
         public int CompareTo(WeeklyProgramValue other)
         {
@@ -132,7 +134,7 @@ namespace alraBex.ViewModels
 
             if (other.StartTime.TimeOfDay == TimeSpan.FromSeconds(0))
             {
-                return -1;
+                return StartTime.TimeOfDay == TimeSpan.FromSeconds(0) ? 0 : -1;
             }
 
             if (StartTime.TimeOfDay == TimeSpan.FromSeconds(0))
