@@ -84,18 +84,17 @@ namespace alraBex
         }
 
         /// <summary>
-        /// Queues the action on the UI thread and holds the semaphore while it runs. Async lambdas
-        /// passed here become async void, so the semaphore is released at their first await, not
-        /// when the prompt or snackbar finishes.
+        /// Queues the action on the UI thread and holds the semaphore until it has finished,
+        /// prompt or snackbar included.
         /// </summary>
-        internal void InvokeMainThread(Action action)
+        internal void InvokeMainThread(Func<Task> action)
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
                 await semaphoreSlim.WaitAsync();
                 try
                 {
-                    action();
+                    await action();
                 }
                 finally
                 {

@@ -53,7 +53,9 @@ namespace alraBex.Views
                 busyIndicator.IsVisible = false;
                 busyIndicator.IsBusy = false;
                 lblError.Text = "Set parameter failed";
+                lblError.IsVisible = true;
                 parameter.Value = oldValue;
+                return;
             }
             await Navigation.PopModalAsync();
         }

@@ -46,8 +46,8 @@ namespace alraBex.Views
                 bool res = await new ApiServices().SetParameterAsync(DeviceId, param, Settings.AccessToken);
                 busyIndicator.IsVisible = false;
                 busyIndicator.IsBusy = false;
-                // A false result keeps the page open with the error visible. An exception instead
-                // falls through and closes the page.
+                // A false result keeps the page open with the error visible, and so does an
+                // exception.
                 if (res == false)
                 {
                     param.Value = oldValue;
@@ -62,7 +62,9 @@ namespace alraBex.Views
                 busyIndicator.IsVisible = false;
                 busyIndicator.IsBusy = false;
                 lblError.Text = "Set parameter failed";
+                lblError.IsVisible = true;
                 param.Value = oldValue;
+                return;
             }
 
             await Navigation.PopModalAsync();

@@ -44,6 +44,8 @@ namespace alraBex.Views
             {
                 return await new ApiServices().DeleteDevice(((ViewModels.UserDevice)BindingContext).DeviceId, Settings.AccessToken);
             }, "Error");
+            // After a failed delete the error has been shown and the page stays.
+            if (!success) return;
 
             // This replaces the root page, which discards this page's navigation stack instead of
             // popping back to it.

@@ -25,7 +25,7 @@ namespace alraBex.Views
             _deviceId = deviceId;
             InitializeComponent();
 
-            if (!Settings.UserRoles.Contains("ADMIN"))
+            if (Settings.UserRoles.Contains("ADMIN"))
             {
                 _isAdmin = true;
             }

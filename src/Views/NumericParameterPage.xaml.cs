@@ -52,7 +52,9 @@ namespace alraBex.Views
                 busyIndicator.IsVisible = false;
                 busyIndicator.IsBusy = false;
                 lblError.Text = "Set parameter failed";
+                lblError.IsVisible = true;
                 parameter.AdjustedNumericValue = oldValue;
+                return;
             }
             await Navigation.PopModalAsync();
         }

@@ -29,6 +29,7 @@ namespace alraBex.Views
         private static Connection _connection;
         private static StringMethodInvocationStrategy _strategy;
         private bool requestDisconnect;
+        private bool _loopRunning = false;
         private bool _loaded = false;
         private bool _displayAddButton = false;
 
@@ -54,8 +55,8 @@ namespace alraBex.Views
             var viewModel = BindingContext as ServicePageViewModel;
 
             // Loops until OnDisappearing sets requestDisconnect; each pass builds a fresh strategy
-            // and connection and waits two seconds before reconnecting, and a failed connect skips
-            // the delay and retries at once.
+            // and connection and waits two seconds before reconnecting, after a failed connect too.
+            _loopRunning = true;
             while (!requestDisconnect)
             {
                 viewModel.IsReconnecting = true;
@@ -109,9 +110,12 @@ namespace alraBex.Views
                 }
                 catch (Exception ex)
                 {
+                    if (!requestDisconnect)
+                        await Task.Delay(2000);
                 }
             }
 
+            _loopRunning = false;
             viewModel.IsReconnecting = false;
         }
 
@@ -157,7 +161,10 @@ namespace alraBex.Views
                 _loaded = true;
             }
 
-            ConnectToWebSocket();
+            // A loop still in its delay or stopping its connection carries on with the cleared
+            // flag, so a second one is not started beside it.
+            if (!_loopRunning)
+                ConnectToWebSocket();
         }
 
         protected override void OnDisappearing()

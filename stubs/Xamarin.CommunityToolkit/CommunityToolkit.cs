@@ -82,7 +82,7 @@ namespace Xamarin.CommunityToolkit.Helpers
 
         internal static bool Close(ShownMessage m) { lock (open) return open.Remove(m); }
 
-        /// <summary>Drops every message (a new app start).</summary>
-        public static void Clear() { lock (open) open.Clear(); }
+        /// <summary>Drops every message (a new app start); each is done as a dismissed one is.</summary>
+        public static void Clear() { lock (open) { foreach (var m in open) m.Done.TrySetResult(false); open.Clear(); } }
     }
 }
