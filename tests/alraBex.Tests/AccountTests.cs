@@ -8,14 +8,14 @@ namespace alraBex.Tests;
 public class AccountTests
 {
     /// <summary>The user's open websockets of the global feed (the one StatusUpdater keeps), as the server counts them.</summary>
-    static int SocketsOf(Session s, string email)
+    internal static int SocketsOf(Session s, string email)
     {
         var cloud = s.Cloud.Services.GetRequiredService<Cloud>();
         lock (cloud.Gate)
             return cloud.Conns.Count(c => c.UserId == cloud.FindUser(email)?.Id && c.DeviceId == null);
     }
 
-    static void WaitUntil(Func<bool> condition, Func<string> what)
+    internal static void WaitUntil(Func<bool> condition, Func<string> what)
     {
         for (var end = DateTime.UtcNow.AddSeconds(10); !condition(); Thread.Sleep(100))
             if (DateTime.UtcNow > end) throw new TimeoutException(what());

@@ -1,4 +1,6 @@
 using System.Text.Json.Nodes;
+using DeviceCloud;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace alraBex.Tests;
 
@@ -39,15 +41,27 @@ public class ControlTests
     [Fact]
     public void BoilerStatusShowsStateTemperaturesFuelGaugeAndErrors()
     {
-        using (var session = Open("Home boiler", Seed("SV00000001", """{ "HasError": true, "ErrorDesc": "Flue gas overheating" }""")))
+        using (var session = Open("Home boiler", Seed("SV00000001", """
+            { "HasError": true, "ErrorDesc": "Flue gas overheating",
+              "TemperatureTypeWater": { "currentTemp": -5, "setTempHalf": 110, "setMinHalf": 70, "setMaxHalf": 130 } }
+            """)))
         {
             var screen = session.Phone.Screen();
             Assert.Contains("Error: Flue gas overheating", screen);
             Assert.Contains("*<home_30.png>*", screen);
             foreach (var line in new[] { "Room", "21.5˚", "22.0˚", "Burn", "<button_auto.svg>", "72%", "<mode_1.svg>", "bar: 3 / 5, marker: 4", "max 4", "<online.svg>" })
                 Assert.Contains("\n  " + line + "\n", screen);
+            session.Do("tap water_active.svg");
+            Assert.Contains("\n  -0.5˚\n", session.WaitFor("DHW"));   // below zero keeps its sign
+            var cloud = session.Cloud.Services.GetRequiredService<Cloud>();
+            lock (cloud.Gate)
+                cloud.Changed(cloud.Devices["SV00000001"], new JsonObject { ["IsOnline"] = false, ["ConnectionStateString"] = "offline" });
+            Assert.Matches(@"Last active: \d\d:\d\d:\d\d", session.WaitFor("<offline.svg>"));   // the device went offline on the open page
         }
-        using (var session = Open("Cottage boiler"))
+        using (var session = Open("Cottage boiler", Seed("SV00000002", """
+            { "IsOnline": false, "ConnectionStateString": "offline", "State": 0, "LogicPower": 0, "LogicPowerString": "off",
+              "PowerCurrent": 0, "PowerCurrentKW": "0", "HasError": true, "ErrorDesc": null }
+            """)))   // an error flag with no description
         {
             var screen = session.Phone.Screen();
             Assert.Matches(@"Last active: \d\d:\d\d:\d\d \d\d/\d\d/\d\d", screen);
@@ -160,6 +174,21 @@ public class ControlTests
         Refused("Set power failed", "button_off.svg", "button_on.svg");
         Refused("Set heating mode failed", "mode_1.svg", "mode_3.svg");
         Assert.DoesNotContain("alert:", session.Phone.Screen());
+    }
+
+    [Fact]
+    public void ExternalThermostatShowsOnlyItsStateWhenTheSetPointChanges()
+    {
+        using var session = Open("Home boiler", Seed("SV00000001", """{ "ExThEnabled": true, "ExThState": true }"""));
+        Assert.Contains("External thermostat", session.WaitFor("\n  ON\n"));
+        var cloud = session.Cloud.Services.GetRequiredService<Cloud>();
+        lock (cloud.Gate)   // the device reports a new set point with the thermostat off
+            cloud.Changed(cloud.Devices["SV00000001"], new JsonObject
+            {
+                ["TemperatureTypeHome"] = JsonNode.Parse("""{ "currentTemp": 215, "setTempHalf": 46, "setMinHalf": 30, "setMaxHalf": 56 }"""),
+                ["ExThState"] = false
+            });
+        Assert.DoesNotContain("23.0˚", session.WaitFor("\n  OFF\n"));   // no set point beside the thermostat
     }
 
     [Fact]

@@ -1,6 +1,8 @@
 using System.Globalization;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using DeviceCloud;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace alraBex.Tests;
 
@@ -53,6 +55,40 @@ public class DataTests
         s.WaitFor("Boiler temperature"); // the group stayed expanded
         s.Do("tap Temperatures");
         Assert.DoesNotContain("Boiler temperature", s.Phone.Screen());
+    }
+
+    /// <summary>The open sockets of a device's own sensor feed, as the server counts them.</summary>
+    static int Feeds(Session s, string deviceId)
+    {
+        var cloud = s.Cloud.Services.GetRequiredService<Cloud>();
+        lock (cloud.Gate)
+            return cloud.Conns.Count(c => c.DeviceId == deviceId);
+    }
+
+    [Fact]
+    public void TheSensorFeedComesBackOnceAfterADropAndATabSwitch()
+    {
+        using var s = Owner("Home boiler", "Data");
+        s.WaitFor("Temperatures");
+        AccountTests.WaitUntil(() => Feeds(s, "SV00000001") == 1, () => "the feed did not open");
+        var cloud = s.Cloud.Services.GetRequiredService<Cloud>();
+        lock (cloud.Gate)   // the server drops the feed; the page waits before it connects again
+            cloud.Conns.First(c => c.DeviceId == "SV00000001").Out.Writer.TryComplete();
+        AccountTests.WaitUntil(() => Feeds(s, "SV00000001") == 0, () => "the feed stayed open");
+        s.Do("tap Events");
+        s.Do("tap Data");
+        Thread.Sleep(4000);
+        Assert.Equal(1, Feeds(s, "SV00000001"));
+    }
+
+    [Fact]
+    public void TheSensorFeedWaitsBetweenFailedConnects()
+    {
+        using var s = ControlTests.Open("Home boiler");
+        var tries = Session.RefuseWebsockets();
+        s.Do("tap Data");
+        Thread.Sleep(3000);
+        Assert.InRange(tries[0], 1, 2);
     }
 
     [Fact]

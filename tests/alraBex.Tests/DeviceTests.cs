@@ -76,6 +76,16 @@ public class DeviceTests
     }
 
     [Fact]
+    public void TheListWaitsBetweenFailedConnects()
+    {
+        using var s = new Session();
+        var tries = Session.RefuseWebsockets();
+        s.LogIn("user@example.com", "User123!");
+        Thread.Sleep(3000);
+        Assert.InRange(tries[0], 1, 2);
+    }
+
+    [Fact]
     public void AddedDeviceIsListedAndTurnsConfirmedWhenTheDeviceConfirms()
     {
         using var s = new Session();
@@ -138,6 +148,10 @@ public class DeviceTests
         s.Do("answer Yes");
         WaitGone(s, "Water heater");
         Assert.DoesNotContain("Water heater", s.WaitFor("Cottage boiler"));
+        s.Do("menu");
+        s.Do("tap Log out");   // the socket of the menu the delete rebuilt goes with it
+        AccountTests.WaitUntil(() => AccountTests.SocketsOf(s, "user@example.com") == 0, () => "the websocket stayed open");
+        s.LogIn("user@example.com", "User123!");
 
         OpenEdit(s, "Cottage boiler");
         s.Do("tap Delete");

@@ -61,6 +61,27 @@ public sealed class Session : IDisposable
         return http;
     }
 
+    /// <summary>Points the app's websockets at a server that refuses every connect (503); tries[0] counts the connects.</summary>
+    public static int[] RefuseWebsockets()
+    {
+        var refusing = new TcpListener(IPAddress.Loopback, 0);
+        refusing.Start();
+        var tries = new int[1];
+        _ = Task.Run(async () =>
+        {
+            while (true)
+                using (var client = await refusing.AcceptTcpClientAsync())
+                {
+                    Interlocked.Increment(ref tries[0]);
+                    var stream = client.GetStream();
+                    await stream.ReadAsync(new byte[4096]);
+                    await stream.WriteAsync("HTTP/1.1 503 Service Unavailable\r\nContent-Length: 0\r\n\r\n"u8.ToArray());
+                }
+        });
+        Environment.SetEnvironmentVariable("ALRABEX_WS", "ws://127.0.0.1:" + ((IPEndPoint)refusing.LocalEndpoint).Port);
+        return tries;
+    }
+
     /// <summary>Closes the app and starts it again, as a user would, on the same settings and server.</summary>
     public string Restart()
     {
