@@ -74,7 +74,7 @@ public sealed class Session : IDisposable
                 {
                     Interlocked.Increment(ref tries[0]);
                     var stream = client.GetStream();
-                    await stream.ReadAsync(new byte[4096]);
+                    _ = await stream.ReadAsync(new byte[4096]);   // the request, whatever its length
                     await stream.WriteAsync("HTTP/1.1 503 Service Unavailable\r\nContent-Length: 0\r\n\r\n"u8.ToArray());
                 }
         });
