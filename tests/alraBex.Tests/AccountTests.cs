@@ -1,6 +1,4 @@
 using alraBex.Helpers;
-using DeviceCloud;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace alraBex.Tests;
 
@@ -10,7 +8,7 @@ public class AccountTests
     /// <summary>The user's open websockets of the global feed (the one StatusUpdater keeps), as the server counts them.</summary>
     internal static int SocketsOf(Session s, string email)
     {
-        var cloud = s.Cloud.Services.GetRequiredService<Cloud>();
+        var cloud = s.State;
         lock (cloud.Gate)
             return cloud.Conns.Count(c => c.UserId == cloud.FindUser(email)?.Id && c.DeviceId == null);
     }

@@ -1,6 +1,4 @@
 using System.Text.Json.Nodes;
-using DeviceCloud;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace alraBex.Tests;
 
@@ -53,9 +51,7 @@ public class ControlTests
                 Assert.Contains("\n  " + line + "\n", screen);
             session.Do("tap water_active.svg");
             Assert.Contains("\n  -0.5˚\n", session.WaitFor("DHW"));   // below zero keeps its sign
-            var cloud = session.Cloud.Services.GetRequiredService<Cloud>();
-            lock (cloud.Gate)
-                cloud.Changed(cloud.Devices["SV00000001"], new JsonObject { ["IsOnline"] = false, ["ConnectionStateString"] = "offline" });
+            session.Report("SV00000001", new JsonObject { ["IsOnline"] = false, ["ConnectionStateString"] = "offline" });
             Assert.Matches(@"Last active: \d\d:\d\d:\d\d", session.WaitFor("<offline.svg>"));   // the device went offline on the open page
         }
         using (var session = Open("Cottage boiler", Seed("SV00000002", """
@@ -181,13 +177,11 @@ public class ControlTests
     {
         using var session = Open("Home boiler", Seed("SV00000001", """{ "ExThEnabled": true, "ExThState": true }"""));
         Assert.Contains("External thermostat", session.WaitFor("\n  ON\n"));
-        var cloud = session.Cloud.Services.GetRequiredService<Cloud>();
-        lock (cloud.Gate)   // the device reports a new set point with the thermostat off
-            cloud.Changed(cloud.Devices["SV00000001"], new JsonObject
-            {
-                ["TemperatureTypeHome"] = JsonNode.Parse("""{ "currentTemp": 215, "setTempHalf": 46, "setMinHalf": 30, "setMaxHalf": 56 }"""),
-                ["ExThState"] = false
-            });
+        session.Report("SV00000001", new JsonObject   // a new set point with the thermostat off
+        {
+            ["TemperatureTypeHome"] = JsonNode.Parse("""{ "currentTemp": 215, "setTempHalf": 46, "setMinHalf": 30, "setMaxHalf": 56 }"""),
+            ["ExThState"] = false
+        });
         Assert.DoesNotContain("23.0˚", session.WaitFor("\n  OFF\n"));   // no set point beside the thermostat
     }
 

@@ -1,8 +1,6 @@
 using System.Globalization;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using DeviceCloud;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace alraBex.Tests;
 
@@ -60,7 +58,7 @@ public class DataTests
     /// <summary>The open sockets of a device's own sensor feed, as the server counts them.</summary>
     static int Feeds(Session s, string deviceId)
     {
-        var cloud = s.Cloud.Services.GetRequiredService<Cloud>();
+        var cloud = s.State;
         lock (cloud.Gate)
             return cloud.Conns.Count(c => c.DeviceId == deviceId);
     }
@@ -71,7 +69,7 @@ public class DataTests
         using var s = Owner("Home boiler", "Data");
         s.WaitFor("Temperatures");
         AccountTests.WaitUntil(() => Feeds(s, "SV00000001") == 1, () => "the feed did not open");
-        var cloud = s.Cloud.Services.GetRequiredService<Cloud>();
+        var cloud = s.State;
         lock (cloud.Gate)   // the server drops the feed; the page waits before it connects again
             cloud.Conns.First(c => c.DeviceId == "SV00000001").Out.Writer.TryComplete();
         AccountTests.WaitUntil(() => Feeds(s, "SV00000001") == 0, () => "the feed stayed open");

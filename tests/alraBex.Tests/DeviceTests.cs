@@ -1,7 +1,5 @@
 using System.Text.Json.Nodes;
 using System.Text;
-using DeviceCloud;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace alraBex.Tests;
 
@@ -65,9 +63,7 @@ public class DeviceTests
         Api("user@example.com", "User123!", HttpMethod.Put, "/api/Devices/SV00000001/LogicPower", "{\"Value\":0}").EnsureSuccessStatusCode();
         s.WaitFor("Home boiler\n    <off.svg>\n    <events_off.svg>");   // both icons of the one push
 
-        var cloud = s.Cloud.Services.GetRequiredService<Cloud>();
-        lock (cloud.Gate)
-            cloud.Changed(cloud.Devices["VT00000001"], new JsonObject { ["IsOnline"] = false, ["ConnectionStateString"] = "offline" });
+        s.Report("VT00000001", new JsonObject { ["IsOnline"] = false, ["ConnectionStateString"] = "offline" });
         screen = s.WaitFor("Water heater\n    <events_offline.svg>");
         Assert.DoesNotContain("sun.svg", screen);
 

@@ -3,6 +3,7 @@ using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
 using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using PhoneHost;
 
 // One app at a time: the phone host is the process's Xamarin.Forms platform.
@@ -59,6 +60,17 @@ public sealed class Session : IDisposable
         http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer",
             (string)JsonNode.Parse(await token.Content.ReadAsStringAsync())["access_token"]);
         return http;
+    }
+
+    /// <summary>What the server and its devices hold (the DeviceCloud stand-in's state).</summary>
+    public DeviceCloud.Cloud State => Cloud.Services.GetRequiredService<DeviceCloud.Cloud>();
+
+    /// <summary>A device reports changed status fields: the server stores them and pushes them to its users.</summary>
+    public void Report(string deviceId, JsonObject changes)
+    {
+        var state = State;
+        lock (state.Gate)
+            state.Changed(state.Devices[deviceId], changes);
     }
 
     /// <summary>Points the app's websockets at a server that refuses every connect (503); tries[0] counts the connects.</summary>
