@@ -4,7 +4,7 @@ using alraBex.Services;
 using alraBex.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Syncfusion.SfListView.XForms.Control;
+using Syncfusion.ListView.XForms.Control.Helpers;
 using Syncfusion.SfPicker.XForms;
 using System;
 using System.Collections.ObjectModel;
