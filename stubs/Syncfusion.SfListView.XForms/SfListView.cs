@@ -191,8 +191,8 @@ namespace Syncfusion.ListView.XForms
     }
 }
 
-namespace Syncfusion.SfListView.XForms.Control
+namespace Syncfusion.ListView.XForms.Control.Helpers
 {
-    // Only gives the namespace a public type (the app has a using directive for it).
-    public static class ListViewControlPlaceholder { }
+    // The library's helper class; the app imports its namespace but calls none of its members.
+    public static class SfListViewHelper { }
 }
