@@ -306,7 +306,7 @@ namespace alraBex.Controls
 
             if (propertyName == TemperatureTypeProperty.PropertyName)
             {
-                lblTempertureType.Text = TemperatureType;
+                lblTemperatureType.Text = TemperatureType;
             }
             else if (propertyName == CurrentTemperatureProperty.PropertyName)
             {

@@ -15,5 +15,5 @@ public interface IWifiManager
     /// <summary>
     /// Returns the current network name paired with an integer from the platform.
     /// </summary>
-    Tuple<string, int> GetCurrentSSSI();
+    Tuple<string, int> GetCurrentSSID();
 }

@@ -18,7 +18,7 @@ namespace alraBex.Services
         static WebSocketManager.Client.Connection _connection;
         static StringMethodInvocationStrategy _strategy = new StringMethodInvocationStrategy();
 
-        static bool requestDiconnect = false;
+        static bool requestDisconnect = false;
         static bool wsConnecting = false;
         static bool wsConnected = false;
 
@@ -33,7 +33,7 @@ namespace alraBex.Services
             {
                 // Set before stopping so the ConnectToWebSocket loop exits instead of starting
                 // another attempt.
-                requestDiconnect = true;
+                requestDisconnect = true;
                 if (_connection?.IsWebSocketOpen ?? false)
                     await _connection?.StopConnectionAsync();
             }
@@ -64,7 +64,7 @@ namespace alraBex.Services
 
         public static void Connect()
         {
-            requestDiconnect = false;
+            requestDisconnect = false;
             // A loop that is still running (connecting, open or waiting) carries on with the
             // cleared flag, so a second one is started only when none runs.
             if (!wsConnecting && !(_connection?.IsWebSocketOpen ?? false))
@@ -103,9 +103,9 @@ namespace alraBex.Services
 
         private static async void ConnectToWebSocket()
         {
-            // Keeps retrying until requestDiconnect is set. Exceptions from an attempt are
+            // Keeps retrying until requestDisconnect is set. Exceptions from an attempt are
             // swallowed, and the loop carries on after the same two seconds.
-            while (!requestDiconnect)
+            while (!requestDisconnect)
             {
                 wsConnecting = true;
                 wsConnected = false;
@@ -119,13 +119,13 @@ namespace alraBex.Services
                     // picked up on the next reconnect.
                     var header = new AuthenticationHeaderValue("Bearer", Settings.AccessToken);
                     await _connection.StartConnectionAsync(Constants.BaseWebsocketAddress + "/wsDeviceUpdates?resArray=1&globalUpdates=2", s => s.Options.SetRequestHeader("Authorization", header.ToString()));
-                    if (!requestDiconnect)
+                    if (!requestDisconnect)
                         await Task.Delay(2000);
 
                 }
                 catch
                 {
-                    if (!requestDiconnect)
+                    if (!requestDisconnect)
                         await Task.Delay(2000);
                 }
                 finally

@@ -87,7 +87,7 @@ namespace alraBex.ViewModels
         /// Loads either the live parameters or a saved collection, attaching to each parameter the
         /// enum options with the same confIdx.
         /// </summary>
-        public async Task LoadServceParametersData(BitVector32 expandedGroupsVector, bool loadSavedParams, string paramCollectionName)
+        public async Task LoadServiceParametersData(BitVector32 expandedGroupsVector, bool loadSavedParams, string paramCollectionName)
         {
             try
             {
@@ -134,7 +134,7 @@ namespace alraBex.ViewModels
 
                 IsLoading = false;
 
-                await Task.Delay(300); // SFListViews need some time for rendering so using some delay here
+                await Task.Delay(300); // SfListViews need some time for rendering so using some delay here
                 if (_loadCompleteAction != null)
                 {
                     _loadCompleteAction();
@@ -190,7 +190,7 @@ namespace alraBex.ViewModels
                 InfoDetailViewModelList = await new ApiServices().GetInfoDetailListAsync(_deviceId, Settings.AccessToken);
                 IsLoading = false;
 
-                await Task.Delay(200); // SFListViews need some time for rendering so using some delay here
+                await Task.Delay(200); // SfListViews need some time for rendering so using some delay here
                 if (null != _loadCompleteAction) {
                     _loadCompleteAction();
                 }

@@ -462,7 +462,7 @@ namespace alraBex.ViewModels
         /// <summary>
         /// Diagram left arrow click
         /// </summary>
-        public ICommand PreviosLogCommand => new Command(async sender =>
+        public ICommand PreviousLogCommand => new Command(async sender =>
         {
             // Each case moves only the index of the active range. The index setter rejects moves
             // past either end.

@@ -350,7 +350,7 @@ namespace alraBex.ViewModels
         /// <summary>
         /// Diagram left arrow click
         /// </summary>
-        public ICommand PreviosLogCommand => new Command(async sender =>
+        public ICommand PreviousLogCommand => new Command(async sender =>
         {
             // Year has no case here, so the arrows do nothing outside the day and month ranges.
             switch (StatsRange)

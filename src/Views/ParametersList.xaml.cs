@@ -151,7 +151,7 @@ namespace alraBex.Views
 
             var model = BindingContext as ServicePageViewModel;
 
-            await model.LoadServceParametersData(_expandedGroupsVector, _useSavedParams, _parameterCollectionName);
+            await model.LoadServiceParametersData(_expandedGroupsVector, _useSavedParams, _parameterCollectionName);
         }
 
         protected override void OnAppearing()
@@ -186,7 +186,7 @@ namespace alraBex.Views
                 ServicePageViewModel model = new ServicePageViewModel(this._deviceId);
                 model.IsLoading = true;
 
-                model.LoadServceParametersData(_expandedGroupsVector, _useSavedParams, _parameterCollectionName);
+                model.LoadServiceParametersData(_expandedGroupsVector, _useSavedParams, _parameterCollectionName);
 
                 BindingContext = model;
                 _loaded = true;
