@@ -21,7 +21,7 @@ namespace alraBex
     public partial class DeviceList : ContentPage
     {
         private readonly ApiServices _apiServices = new ApiServices();
-        private Image resetImage;
+        private Image resendImage;
         private Image deleteImage;
 
         // Device in detail page
@@ -60,14 +60,14 @@ namespace alraBex
 	        JsonTextReader jsonReader = new JsonTextReader(new StringReader(json));
 	        jsonReader.Read();
 	        List<JObject> updateDevices = null;
-	        bool jarray = false;
+	        bool isArray = false;
 	        // Any first token other than an array or object leaves updateDevices null, and the
 	        // loop further down would then throw.
 	        switch (jsonReader.TokenType)
 	        {
 		        case JsonToken.StartArray:
 			        updateDevices = (new JsonSerializer()).Deserialize<List<JObject>>(jsonReader);
-			        jarray = true;
+			        isArray = true;
 			        break;
 		        case JsonToken.StartObject:
 			        updateDevices = new List<JObject> { (new JsonSerializer()).Deserialize<JObject>(jsonReader) };
@@ -77,7 +77,7 @@ namespace alraBex
 	        deviceList.IsLoading = !deviceList.IsLoaded;
 	        if (!deviceList.IsLoaded)
 	        {
-		        if (!jarray) return;
+		        if (!isArray) return;
 		        // The collection is rebuilt on the main thread because the list view is bound to
 		        // it; this callback can arrive on another thread.
 		        Device.BeginInvokeOnMainThread(() =>
@@ -179,10 +179,10 @@ namespace alraBex
         {
             // The swipe template is reused, so the tap handler is attached only once. It acts on
             // m_currentDevice rather than on the image's binding context.
-            if ((resetImage == null))
+            if ((resendImage == null))
             {
-                resetImage = sender as Image;
-                (resetImage.Parent as View).GestureRecognizers.Add(
+                resendImage = sender as Image;
+                (resendImage.Parent as View).GestureRecognizers.Add(
                     new TapGestureRecognizer()
                     {
                         TappedCallback = async (view, parameter) => { await ResendRequest(m_currentDevice?.DeviceId); }

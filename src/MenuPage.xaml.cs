@@ -123,12 +123,9 @@ namespace alraBex
 
                 InvokeMainThread(async () =>
                 {
-                    var a = await DisplayAlert(ResourceHelper.GetText("Service access"),
+                    bool answer = await DisplayAlert(ResourceHelper.GetText("Service access"),
                         string.Format(ResourceHelper.GetText("User {0} is requesting Service access to device '{1}'"),
                         accessRequest.Requester, accessRequest.UserDeviceName), ResourceHelper.GetText("Yes"), ResourceHelper.GetText("No"));
-
-                    // Copied into a local before the lambda captures it.
-                    bool answer = a;
                     await Helpers.ErrorHandler.DoActionWithError(async () =>
                         await new ApiServices().SetServiceMenuAccessAsync(answer, accessRequest.UserDeviceId, Settings.AccessToken), "Error");
                 });

@@ -61,7 +61,7 @@ namespace alraBex.Controls
 			base.OnBindingContextChanged();
 		}
 
-		private void LogicPower_Tapped(object sender, EventArgs e)
+		private void PowerMode_Tapped(object sender, EventArgs e)
 		{
 			// A new popup is built on every tap so the menu reflects the PowerMode at that moment.
 			SfPopupLayout popup = GetPopup();
@@ -239,7 +239,7 @@ namespace alraBex.Controls
 				lblOperationMode.Text = boilerOff ? "" : ResourceHelper.GetText(OperationMode.ToString());
 				// Icon file name is the lower-cased enum name, so each OpModeEnum member needs a
 				// matching svg resource or the image will not load.
-				imgPowerMode.Source = "resource://alraBex.Resources.svg_icons." + OperationMode.ToString().ToLower() + ".svg";
+				imgOperationMode.Source = "resource://alraBex.Resources.svg_icons." + OperationMode.ToString().ToLower() + ".svg";
 				// Power visibility depends on OperationMode, so a mode change must refresh it as
 				// well as PowerIn changes do.
 				UpdatePower();
@@ -249,7 +249,7 @@ namespace alraBex.Controls
 				string power = PowerMode.ToString().ToLower();
 				// Button file name follows the enum name, e.g. ModeEnum.PV gives button_pv.svg,
 				// the same file used in the popup menu.
-				imgLogicPower.Source = "resource://alraBex.Resources.svg_icons.button_" + power + ".svg";
+				imgPowerMode.Source = "resource://alraBex.Resources.svg_icons.button_" + power + ".svg";
 			}
 			else if (propertyName == PowerInProperty.PropertyName || propertyName == TempReachedProperty.PropertyName
 				|| propertyName == ThermostatOffProperty.PropertyName)

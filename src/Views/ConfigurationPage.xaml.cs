@@ -125,15 +125,15 @@ namespace alraBex.Views
             await LoadParameters(mi.CommandParameter.ToString());
         }
 
-        private async Task LoadParameters(String param)
+        private async Task LoadParameters(String configurationName)
         {
             try
             {
-                if (await this.DisplayAlert(ResourceHelper.GetText("Load configuration"), ResourceHelper.GetText("Are you sure you wish to load configuration") + " : " + param, ResourceHelper.GetText("OK"), ResourceHelper.GetText("Cancel")))
+                if (await this.DisplayAlert(ResourceHelper.GetText("Load configuration"), ResourceHelper.GetText("Are you sure you wish to load configuration") + " : " + configurationName, ResourceHelper.GetText("OK"), ResourceHelper.GetText("Cancel")))
                 {
                     busyIndicator.IsVisible = true;
                     busyIndicator.IsBusy = true;
-                    var res = await (new ApiServices()).LoadServiceParameterCollectionAsync(_deviceId, param, Settings.AccessToken);
+                    var res = await (new ApiServices()).LoadServiceParameterCollectionAsync(_deviceId, configurationName, Settings.AccessToken);
                     busyIndicator.IsVisible = false;
                     busyIndicator.IsBusy = false;
                     // The response must carry a "success" key; if it is missing, the indexer
@@ -175,13 +175,13 @@ namespace alraBex.Views
             await DeleteParameters(mi.CommandParameter.ToString());
         }
 
-        private async Task DeleteParameters(String param)
+        private async Task DeleteParameters(String configurationName)
         {
-            if (await this.DisplayAlert(ResourceHelper.GetText("Delete configuration"), ResourceHelper.GetText("Are you sure you wish to delete configuration") + " : " + param, ResourceHelper.GetText("OK"), ResourceHelper.GetText("Cancel")))
+            if (await this.DisplayAlert(ResourceHelper.GetText("Delete configuration"), ResourceHelper.GetText("Are you sure you wish to delete configuration") + " : " + configurationName, ResourceHelper.GetText("OK"), ResourceHelper.GetText("Cancel")))
             {
                 // Refreshes the list only when DoActionWithError reports success; failures are
                 // reported through its message key.
-                var res = await ErrorHandler.DoActionWithError(async () => await (new ApiServices()).DeleteServiceParameterCollectionAsync(_deviceId, param, Settings.AccessToken), "Failed to delete configuration");
+                var res = await ErrorHandler.DoActionWithError(async () => await (new ApiServices()).DeleteServiceParameterCollectionAsync(_deviceId, configurationName, Settings.AccessToken), "Failed to delete configuration");
                 if (res)
                     await LoadSavedParameterList();
             }
@@ -204,9 +204,9 @@ namespace alraBex.Views
             }
         }
 
-        private void EditParameters(String parameterName)
+        private void EditParameters(String configurationName)
         {
-            ParametersList pList = new ParametersList(_deviceId, true, parameterName, false);
+            ParametersList pList = new ParametersList(_deviceId, true, configurationName, false);
             // Not awaited, so the handler returns before the navigation finishes.
             this.Navigation.PushAsync(pList);
         }

@@ -35,10 +35,10 @@ namespace alraBex.Views
 
         private async void deleteMenuItem_Activated(object sender, EventArgs e)
         {
-            var alert = await DisplayAlert(ResourceHelper.GetText("Delete current device"), ResourceHelper.GetText("Are you sure") + "?",
+            var isYes = await DisplayAlert(ResourceHelper.GetText("Delete current device"), ResourceHelper.GetText("Are you sure") + "?",
                 ResourceHelper.GetText("Yes"), ResourceHelper.GetText("No"));
 
-            if (!alert) return;
+            if (!isYes) return;
 
             var success = await Helpers.ErrorHandler.DoActionWithError(async () =>
             {

@@ -160,8 +160,8 @@ namespace alraBex.Views
 
             if (_useSavedParams)
             {
-                var doneItem = ToolbarItems.Where(p => p.Text == ResourceHelper.GetText("Configurations")).FirstOrDefault();
-                if (doneItem != null) ToolbarItems.Remove(doneItem);
+                var configItem = ToolbarItems.Where(p => p.Text == ResourceHelper.GetText("Configurations")).FirstOrDefault();
+                if (configItem != null) ToolbarItems.Remove(configItem);
             }
             else
             {

@@ -174,10 +174,10 @@ namespace alraBex.Views
             // the current one ends.
             requestDisconnect = true;
 
-            var servicePage = BindingContext as ServicePageViewModel;
-            if (servicePage != null)
+            var viewModel = BindingContext as ServicePageViewModel;
+            if (viewModel != null)
             {
-                servicePage.IsReconnecting = false;
+                viewModel.IsReconnecting = false;
             }
 
             SaveExpandedState();
@@ -205,11 +205,11 @@ namespace alraBex.Views
 
             // Masks double on each group (1, 2, 4, ...), so group n maps to bit n; a 33rd group
             // would push CreateMask past the last bit and throw.
-            var i = BitVector32.CreateMask();
+            var mask = BitVector32.CreateMask();
             foreach (Grouping<string, InfoDetailViewModel> grouping in viewModel.InfoDetailsGrouped)
             {
-                _expandedGroupsVector[i] = grouping.IsExpand;
-                i = BitVector32.CreateMask(i);
+                _expandedGroupsVector[mask] = grouping.IsExpand;
+                mask = BitVector32.CreateMask(mask);
             }
 
             // Persisted so the open groups survive leaving the page and are applied on the next
@@ -224,8 +224,7 @@ namespace alraBex.Views
 
         private void addMenuItem_Activated(System.Object sender, System.EventArgs e)
         {
-            var sensorPage = new AddDevice(_deviceId);
-            Navigation.PushAsync(sensorPage);
+            Navigation.PushAsync(new AddDevice(_deviceId));
         }
     }
 }

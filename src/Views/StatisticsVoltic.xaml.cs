@@ -41,14 +41,14 @@ namespace alraBex.Views
         {
             (sender as Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh).IsRefreshing = true;
             
-            UsageStatisticsViewModel dataSource = BindingContext as UsageStatisticsViewModel;
+            UsageStatisticsViewModel viewModel = BindingContext as UsageStatisticsViewModel;
             // Only the range being shown is cleared and reloaded. The cached logs of the other
             // ranges stay until that range is refreshed.
-            switch (dataSource.StatsRange)
+            switch (viewModel.StatsRange)
             {
-                case StatsRangeEnum.Day: dataSource.VolticDayLogs = null; await dataSource.LoadDayData(); break;
-                case StatsRangeEnum.Month: dataSource.VolticMonthLogs = null; await dataSource.LoadMonthData(); break;
-                case  StatsRangeEnum.Year: dataSource.VolticYearLogs = null; await dataSource.LoadYearData(); break;
+                case StatsRangeEnum.Day: viewModel.VolticDayLogs = null; await viewModel.LoadDayData(); break;
+                case StatsRangeEnum.Month: viewModel.VolticMonthLogs = null; await viewModel.LoadMonthData(); break;
+                case  StatsRangeEnum.Year: viewModel.VolticYearLogs = null; await viewModel.LoadYearData(); break;
             }
 
            (sender as Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh).IsRefreshing = false;

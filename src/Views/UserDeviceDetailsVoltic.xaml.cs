@@ -16,10 +16,10 @@ namespace alraBex.Views {
         /// </summary>
         public UserDeviceDetailsVoltic() {
             InitializeComponent();
-            tcTemperature.OnPowerModeChanged += TcTemperature_OnLogicPowerChanged;
+            tcTemperature.OnPowerModeChanged += TcTemperature_OnPowerModeChanged;
         }
 
-        private void TcTemperature_OnLogicPowerChanged(ModeEnum newValue) {
+        private void TcTemperature_OnPowerModeChanged(ModeEnum newValue) {
             DoSetMode(GetCurrentUserDevice()?.DeviceId, newValue);
         }
 

@@ -43,7 +43,7 @@ namespace alraBex.Views
         public UserListPage(string deviceId, string deviceName, UserDevice userDevice)
           : this()
         {
-            pullToRefresh2.Refreshing += PullToRefresh_Refreshing;
+            pullToRefresh.Refreshing += PullToRefresh_Refreshing;
             _deviceId = deviceId;
             _deviceName = deviceName;
             _userDevice = userDevice;
@@ -243,10 +243,10 @@ namespace alraBex.Views
                 lblErrorMessage.Text = ResourceHelper.GetText("Please enter a valid email address");
                 return;
             }
-            var deviceUser = this.BindingContext as DeviceUserListViewModel;
+            var viewModel = this.BindingContext as DeviceUserListViewModel;
             // The email is compared after trimming and case-sensitively, so "A@x" and "a@x" are
             // treated as two different users.
-            var alreadyExists = deviceUser.DeviceUserList.Where(p => p.UserEmail == tbxAddUserToDeviceEmail.Text.Trim()).FirstOrDefault();
+            var alreadyExists = viewModel.DeviceUserList.Where(p => p.UserEmail == tbxAddUserToDeviceEmail.Text.Trim()).FirstOrDefault();
             if (alreadyExists != null)
             {
                 lblErrorMessage.Text = ResourceHelper.GetText("Device is already added for this user");

@@ -18,13 +18,13 @@ namespace alraBex.Views
         public WeeklyTimerPage()
         {
             InitializeComponent();
-            pullToRefresh2.Refreshing += PullToRefresh2_Refreshing;
+            pullToRefresh.Refreshing += PullToRefresh_Refreshing;
         }
 
         /// <summary>
         /// The refresh indicator stays visible until LoadData completes.
         /// </summary>
-        private async void PullToRefresh2_Refreshing(object sender, EventArgs e)
+        private async void PullToRefresh_Refreshing(object sender, EventArgs e)
         {
             (sender as SfPullToRefresh).IsRefreshing = true;
 
@@ -97,8 +97,8 @@ namespace alraBex.Views
                 // A slot whose start time is midnight counts as empty; a new slot defaults to 15
                 // minutes after the latest start among all four, e.g. latest 18:00 gives 18:15.
                 // The third argument tells the edit page whether the slot already existed.
-                var newTempValue = item.WeeklyProgramValues[index].StartTime.TimeOfDay != TimeSpan.FromSeconds(0) ? item.WeeklyProgramValues[index].StartTime : item.WeeklyProgramValues.Select(v => v.StartTime).Max() + TimeSpan.FromMinutes(15);
-                var value = new WeeklyProgramValue(newTempValue, item.WeeklyProgramValues[index].Temp, item.WeeklyProgramValues[index].StartTime.TimeOfDay != TimeSpan.FromSeconds(0));
+                var startTime = item.WeeklyProgramValues[index].StartTime.TimeOfDay != TimeSpan.FromSeconds(0) ? item.WeeklyProgramValues[index].StartTime : item.WeeklyProgramValues.Select(v => v.StartTime).Max() + TimeSpan.FromMinutes(15);
+                var value = new WeeklyProgramValue(startTime, item.WeeklyProgramValues[index].Temp, item.WeeklyProgramValues[index].StartTime.TimeOfDay != TimeSpan.FromSeconds(0));
                 page.BindingContext = value;
                 return page;
             }, false);
