@@ -165,13 +165,11 @@ namespace alraBex.Controls
             var popup = new SfPopupLayout();
             
 
-            StackLayout stackLayout;
-
             // The template body runs when the popup builds its content, so LogicPower is read at
             // that point, not when the template object is created.
-            var popupView = new DataTemplate(() =>
+            var contentTemplate = new DataTemplate(() =>
             {
-                stackLayout = new StackLayout
+                var stackLayout = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     Padding = new Thickness(28, 10, 10, 10),
@@ -248,14 +246,14 @@ namespace alraBex.Controls
                 return stackLayout;
             });
 
-            popup.PopupView.ContentTemplate = popupView;
+            popup.PopupView.ContentTemplate = contentTemplate;
             popup.PopupView.ShowFooter = false;
             popup.PopupView.ShowCloseButton = false;
             popup.PopupView.BackgroundColor = Color.FromHex("#ececed");
 
-            var popupHeader = new DataTemplate(() =>
+            var headerTemplate = new DataTemplate(() =>
             {
-                Label headercontentLabel = new Label
+                return new Label
                 {
                     Text = ResourceHelper.GetText("Power"),
                     FontAttributes = FontAttributes.Bold,
@@ -265,10 +263,8 @@ namespace alraBex.Controls
                     HorizontalTextAlignment = Xamarin.Forms.TextAlignment.Center,
                     VerticalTextAlignment = Xamarin.Forms.TextAlignment.Center,
                 };
-
-                return headercontentLabel;
             });
-            popup.PopupView.HeaderTemplate = popupHeader;
+            popup.PopupView.HeaderTemplate = headerTemplate;
 
             popup.PopupView.PopupStyle.BorderThickness = 0;
             popup.PopupView.HeightRequest = 250;
@@ -283,13 +279,13 @@ namespace alraBex.Controls
         /// </summary>
         string localizeSuffix()
         {
-            string suffix = System.Threading.Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
-            switch (suffix)
+            string languageCode = System.Threading.Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
+            switch (languageCode)
             {
                 case "en":
                 case "bg":
                 case "ro":
-                    return "_" + suffix.ToUpper();
+                    return "_" + languageCode.ToUpper();
                 default:
                     return "";
             }

@@ -105,8 +105,6 @@ namespace alraBex.Controls
 						popup.IsOpen = false;
 					};
 
-					string localizeSuffix = this.localizeSuffix();
-
 					var ImagePV = new SvgCachedImage() { Source = "resource://alraBex.Resources.svg_icons.button_pv.svg", WidthRequest = 120 };
 					ImagePV.GestureRecognizers.Add(tapGestureRecognizer);
 					stackMenu.Children.Add(ImagePV);
@@ -147,7 +145,7 @@ namespace alraBex.Controls
 			popup.PopupView.ShowCloseButton = false;
 			popup.PopupView.BackgroundColor = Color.FromHex("#ececed");
 
-			DataTemplate HEADER = new DataTemplate(() => {
+			DataTemplate headerTemplate = new DataTemplate(() => {
 
 				Label lblHeader = new Label();
 				lblHeader.Text = ResourceHelper.GetText("Mode");
@@ -160,7 +158,7 @@ namespace alraBex.Controls
 				return lblHeader;
 			});
 
-			popup.PopupView.HeaderTemplate = HEADER;
+			popup.PopupView.HeaderTemplate = headerTemplate;
 		
 			popup.PopupView.PopupStyle.BorderThickness = 0;
 			popup.PopupView.HeightRequest = 450;
@@ -174,13 +172,13 @@ namespace alraBex.Controls
 		string localizeSuffix()
 		{
 			string suffix = "";
-			string ls = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
-			switch (ls)
+			string languageCode = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
+			switch (languageCode)
 			{
 				case "en":
 				case "bg":
 				case "ro":
-					suffix = "_" + ls.ToUpper();
+					suffix = "_" + languageCode.ToUpper();
 					break;
 				default:
 					break;

@@ -147,12 +147,12 @@ namespace alraBex.Controls
                     stackMain.Orientation = StackOrientation.Vertical;
                     // Children 0 and 1 are the minus image and the label, so swapping them puts
                     // the label above the minus image, with the plus image first.
-                    var View1 = stackMain.Children[0];
-                    var View2 = stackMain.Children[1];
-                    stackMain.Children.Remove(View1);
-                    stackMain.Children.Remove(View2);
-                    stackMain.Children.Add(View2);
-                    stackMain.Children.Add(View1);
+                    var firstChild = stackMain.Children[0];
+                    var secondChild = stackMain.Children[1];
+                    stackMain.Children.Remove(firstChild);
+                    stackMain.Children.Remove(secondChild);
+                    stackMain.Children.Add(secondChild);
+                    stackMain.Children.Add(firstChild);
                     lblValue.FontSize = 30;
                     lblValue.Margin = new Thickness(0, -8, 0, 0);
                     imgMinus.Margin = new Thickness(0, -8, 0, 0);
