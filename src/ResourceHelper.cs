@@ -37,8 +37,8 @@ namespace alraBex
         /// <param name="name">Name.</param>
         public static string GetText(string name)
         {
-            string n = ReplaceSpaces(name);
-            string value = AppResources.ResourceManager.GetString(n);
+            string key = ReplaceSpaces(name);
+            string value = AppResources.ResourceManager.GetString(key);
             // Falls back to the name as given, with its spaces and punctuation, not to the
             // underscored key.
             return value ?? name;
@@ -52,10 +52,10 @@ namespace alraBex
         /// <param name="cultureName">Culture name.</param>
         public static string GetText(string name, string cultureName)
         {
-            string n = ReplaceSpaces(name);
+            string key = ReplaceSpaces(name);
             // The CultureInfo constructor throws when cultureName is null or is not a known
             // culture name.
-            string value = AppResources.ResourceManager.GetString(n, new System.Globalization.CultureInfo(cultureName));
+            string value = AppResources.ResourceManager.GetString(key, new System.Globalization.CultureInfo(cultureName));
             return value ?? name;
         }
 
@@ -67,13 +67,13 @@ namespace alraBex
         /// <param name="cultureName">Culture name.</param>
         public static string GetText(string name, string cultureName, string defaultText)
         {
-            string n = ReplaceSpaces(name);
+            string key = ReplaceSpaces(name);
             string value;
             // A null or empty culture name uses the current UI culture instead of throwing.
             if (string.IsNullOrEmpty(cultureName))
-                value = AppResources.ResourceManager.GetString(n);
+                value = AppResources.ResourceManager.GetString(key);
             else
-                value = AppResources.ResourceManager.GetString(n, new System.Globalization.CultureInfo(cultureName));
+                value = AppResources.ResourceManager.GetString(key, new System.Globalization.CultureInfo(cultureName));
             return value ?? defaultText;
         }
 
@@ -89,9 +89,8 @@ namespace alraBex
             var itemlist = Enum.GetValues(typeof(T)).Cast<T>().ToList();
             // Select is deferred, so the texts are looked up every time the result is enumerated,
             // in the culture current at that moment.
-            var qResult = itemlist.Select(
+            return itemlist.Select(
                 v => new EnumIdDesc { Id = Convert.ToInt32(v), Description = GetText(v.ToString()) });
-            return qResult;
         }
 
         /// <summary>
@@ -102,9 +101,8 @@ namespace alraBex
         public static System.Collections.Generic.IEnumerable<EnumIdDesc> GetEnumBindableList<T>(string cultureName)
         {
             var itemlist = Enum.GetValues(typeof(T)).Cast<T>().ToList();
-            var qResult = itemlist.Select(
+            return itemlist.Select(
                 v => new EnumIdDesc { Id = Convert.ToInt32(v), Description = GetText(v.ToString(), cultureName) });
-            return qResult;
         }
 
         /// <summary>
@@ -135,16 +133,16 @@ namespace alraBex
             }
 
             // ToDictionary throws if two enum members share the same numeric value.
-            var ddict = GetEnumBindableList<T>().ToDictionary(k => k.Id, v => v.Description);
+            var translations = GetEnumBindableList<T>().ToDictionary(k => k.Id, v => v.Description);
             // The English descriptions become the keys, so a value in any language can be mapped
             // back to the enum's English text.
-            var enDictIds = GetEnumBindableList<T>("en");
-            foreach (var w in enDictIds)
+            var englishItems = GetEnumBindableList<T>("en");
+            foreach (var englishItem in englishItems)
             {
                 // The indexer overwrites existing entries. When several enums are mixed into one
                 // target, an English text they share keeps the last translation, e.g. "Stop" ->
                 // "Detener".
-                target[w.Description] = ddict[w.Id];
+                target[englishItem.Description] = translations[englishItem.Id];
             }
             return target;
         }

@@ -238,9 +238,9 @@ namespace alraBex.ViewModels
         async void NotifyPropertyChangedDelayed([CallerMemberName] string propertyName = "", int delay = 2000)
         {
             await Task.Delay(delay);
-            var temp = PropertyChanged;
-            if (null != temp)
-                temp.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            var changed = PropertyChanged;
+            if (null != changed)
+                changed.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

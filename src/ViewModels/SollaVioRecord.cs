@@ -11,7 +11,7 @@ namespace alraBex.ViewModels
         /// <summary>
         /// e.g. Value 10 gives "Description (0x0A)".
         /// </summary>
-        public string Description1 { get { return Description + " (" + "0x" + Value.ToString("X2") + ")"; } }
+        public string DescriptionWithCode { get { return Description + " (" + "0x" + Value.ToString("X2") + ")"; } }
         public byte Value { get; set; }
         public RecordTypeEnum RecordType { get; set; }
         public bool IsErrorCritical { get; set; }

@@ -34,13 +34,13 @@ namespace alraBex.ViewModels
         IList<VolticLog> _monthLogs;
         IList<VolticLog> _yearLogs;
         
-        public ObservableCollection<UsageChartDataPoint> _charData { get; set; }
+        public ObservableCollection<UsageChartDataPoint> _chartData { get; set; }
         public ObservableCollection<UsageChartDataPoint> ChartData
         {
-            get => _charData;
+            get => _chartData;
             set
             {
-                _charData = value;
+                _chartData = value;
                 NotifyPropertyChanged();
             }
         }

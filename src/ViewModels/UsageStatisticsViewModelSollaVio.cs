@@ -31,13 +31,13 @@ namespace alraBex.ViewModels
         IList<SollaVioLog> _dayLogs;
         IList<SollaVioLog> _monthLogs;
 
-        public ObservableCollection<UsageChartDataPointSollaVio> _charData { get; set; }
+        public ObservableCollection<UsageChartDataPointSollaVio> _chartData { get; set; }
         public ObservableCollection<UsageChartDataPointSollaVio> ChartData
         {
-            get => _charData;
+            get => _chartData;
             set
             {
-                _charData = value;
+                _chartData = value;
                 NotifyPropertyChanged();
             }
         }

@@ -89,15 +89,14 @@ namespace alraBex.ViewModels
                 IsError = false;
                 ErrorMessage = string.Empty;
 
-                var client = new ApiServices();
-                IList<WeeklyProgram> paramList = await client.GetWeeklyProgramListAsync(_deviceId, Settings.AccessToken);
+                IList<WeeklyProgram> programList = await new ApiServices().GetWeeklyProgramListAsync(_deviceId, Settings.AccessToken);
                 // Values arrive in server order; each program is sorted so the unused midnight
                 // slots come last before binding.
-                foreach (WeeklyProgram item in paramList)
+                foreach (WeeklyProgram item in programList)
                 {
                     item.SortValues();
                 }
-                WeeklyProgramList = new ObservableCollection<WeeklyProgram>(paramList);
+                WeeklyProgramList = new ObservableCollection<WeeklyProgram>(programList);
                 IsLoading = false;
             }
             catch (Exception ex)
