@@ -59,9 +59,7 @@ namespace alraBex
         {
             // Reconnect only when the menu is the root page; from the login screen nothing is
             // started, while OnSleep disconnects regardless.
-            MenuPage menuPage = MainPage as MenuPage;
-
-            if (menuPage != null)
+            if (MainPage is MenuPage)
             {
                 StatusUpdater.Connect();
             }

@@ -169,7 +169,7 @@ namespace alraBex
 
         private void lvUserDevices_OnSelectionChanged(object sender, Syncfusion.ListView.XForms.ItemSelectionChangedEventArgs e)
         {
-            UserDevice userDevice = ((IList<object>)e.AddedItems).FirstOrDefault() as UserDevice;
+            UserDevice userDevice = e.AddedItems.FirstOrDefault() as UserDevice;
             // Unconfirmed devices cannot stay selected.
             if (userDevice?.IsConfirmed == false)
                 lvUserDevices.SelectedItem = null;

@@ -40,7 +40,6 @@ namespace alraBex
 
             lblUsername.Text = Settings.Username;
 
-            var version = System.Reflection.Assembly.GetAssembly(GetType()).GetName().Version;
             string serverInfo = Constants.BaseApiAddress;
             serverInfo = serverInfo.Substring(serverInfo.IndexOf("://") + 3);
             lblVersion.Text = "ver. " + AppInfo.VersionString + " (" + AppInfo.BuildString + ")\n"

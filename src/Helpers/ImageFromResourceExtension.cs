@@ -36,8 +36,7 @@ namespace alraBex.Helpers
             name = name.Replace('/', '.');
             Assembly a = string.IsNullOrEmpty(assembly) ? DefaultAssembly : System.Reflection.Assembly.Load(assembly);
 
-            string result = a.GetManifestResourceNames().FirstOrDefault(x => x.EndsWith("." + name));
-            return result;
+            return a.GetManifestResourceNames().FirstOrDefault(x => x.EndsWith("." + name));
         }
 
         public static ImageSource GetImage(string name, string assembly = null, Dictionary<string, string> map = null)

@@ -36,7 +36,7 @@ namespace alraBex.Helpers
         public double AssignValue
         {
             get { return (double)GetValue(AssignValueProperty); }
-            set { SetValue(AssignValueProperty, (double)value); }
+            set { SetValue(AssignValueProperty, value); }
         }
 
         private void TgSlider_ValueChanged(object sender, ValueChangedEventArgs e)

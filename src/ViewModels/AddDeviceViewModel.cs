@@ -43,7 +43,7 @@ namespace alraBex.ViewModels
                 }
                 // The returned flag is not inspected; every path that does not throw goes on to
                 // the confirmation alert.
-                bool success = await _apiServices.CreateDevice(DeviceId, DeviceName, Settings.AccessToken);
+                await _apiServices.CreateDevice(DeviceId, DeviceName, Settings.AccessToken);
                 await Application.Current.MainPage.DisplayAlert(ResourceHelper.GetText("Confirm access"), ResourceHelper.GetText("Confirm access for your user on the device screen."), ResourceHelper.GetText("OK"));
                 Application.Current.MainPage = new MenuPage();
             }

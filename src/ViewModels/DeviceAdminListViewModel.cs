@@ -84,8 +84,7 @@ namespace alraBex.ViewModels
                 // The two calls run one after the other; if the first throws, DeviceAdminList
                 // stays null.
                 _userDeviceList = await new ApiServices().GetUserDeviceListAsync(Settings.AccessToken);
-                var deviceAdminList = new ObservableCollection<DeviceAdminViewModel>(await new ApiServices().GetDeviceAdminListAsync(Settings.AccessToken));
-                DeviceAdminList = deviceAdminList;
+                DeviceAdminList = new ObservableCollection<DeviceAdminViewModel>(await new ApiServices().GetDeviceAdminListAsync(Settings.AccessToken));
             }
             catch (Exception ex)
             {

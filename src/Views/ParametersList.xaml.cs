@@ -242,8 +242,7 @@ namespace alraBex.Views
                     {
                         busyIndicator.IsVisible = true;
                         busyIndicator.IsBusy = true;
-                        ApiServices apiServices = new ApiServices();
-                        bool res = await apiServices.SetParameterAsync(_deviceId, parameter, Settings.AccessToken);
+                        bool res = await new ApiServices().SetParameterAsync(_deviceId, parameter, Settings.AccessToken);
                         busyIndicator.IsVisible = false;
                         busyIndicator.IsBusy = false;
                         if (res == false)
@@ -347,7 +346,7 @@ namespace alraBex.Views
             var model = BindingContext as ServicePageViewModel;
             try
             {
-                var result = await new ApiServices().RequestServiceMenuAccessAsync(_deviceId, Settings.AccessToken);
+                await new ApiServices().RequestServiceMenuAccessAsync(_deviceId, Settings.AccessToken);
                 model.ErrorMessage = ResourceHelper.GetText("Access request sent");
             }
             catch (Exception ex)
