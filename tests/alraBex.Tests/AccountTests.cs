@@ -2,7 +2,7 @@ using alraBex.Helpers;
 
 namespace alraBex.Tests;
 
-/// <summary>The account jobs (issue 3): log in, register, reset password, log out, change password, delete account, roles.</summary>
+/// <summary>The account jobs: log in, register, reset password, log out, change password, delete account, roles.</summary>
 public class AccountTests
 {
     /// <summary>The user's open websockets of the global feed (the one StatusUpdater keeps), as the server counts them.</summary>

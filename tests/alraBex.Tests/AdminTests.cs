@@ -3,7 +3,7 @@ using alraBex.Services;
 
 namespace alraBex.Tests;
 
-/// <summary>Device admin (issue 10): browse and search every device, inspect any device, add it to my list.</summary>
+/// <summary>Device admin: browse and search every device, inspect any device, add it to my list.</summary>
 public class AdminTests
 {
     static readonly string[] AllDevices = { "SV00000001", "VT00000001", "SV00000002", "NEWDEV0001" };

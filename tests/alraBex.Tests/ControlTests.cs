@@ -2,7 +2,7 @@ using System.Text.Json.Nodes;
 
 namespace alraBex.Tests;
 
-/// <summary>Issue 5: the boiler's details tab (status, set point, power, heating mode, maximum power) and the Voltic's.</summary>
+/// <summary>The boiler's details tab (status, set point, power, heating mode, maximum power) and the Voltic's.</summary>
 public class ControlTests
 {
     /// <summary>seed.json with the given status fields of one device replaced (the device reports them).</summary>

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 
 namespace alraBex.Tests;
 
-/// <summary>Live sensor data, the event log, the pellet history and the Voltic's energy history (issue 9).</summary>
+/// <summary>Live sensor data, the event log, the pellet history and the Voltic's energy history.</summary>
 public class DataTests
 {
     static Session Owner(string device, string tab)

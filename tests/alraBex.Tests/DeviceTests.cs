@@ -3,7 +3,7 @@ using System.Text;
 
 namespace alraBex.Tests;
 
-/// <summary>Issue 4: the device list, adding, resending, removing, editing and claiming a device.</summary>
+/// <summary>The device list, adding, resending, removing, editing and claiming a device.</summary>
 public class DeviceTests
 {
     /// <summary>The lines of a device-list row: its name and the next lines (status text and icons).</summary>

@@ -4,7 +4,7 @@ using System.Text.Json.Nodes;
 
 namespace alraBex.Tests;
 
-/// <summary>Service parameters, service access, saved configurations and firmware update (issue 7).</summary>
+/// <summary>Service parameters, service access, saved configurations and firmware update.</summary>
 public class ServiceTests
 {
     /// <summary>Logs in as the owner and opens a boiler's parameter list from its details' gear icon.</summary>

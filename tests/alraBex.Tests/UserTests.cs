@@ -2,7 +2,7 @@ using static alraBex.Tests.DeviceTests;
 
 namespace alraBex.Tests;
 
-/// <summary>Issue 8: a device's users (Edit, Users): list, share, confirm or revoke, transfer ownership, service access.</summary>
+/// <summary>A device's users (Edit, Users): list, share, confirm or revoke, transfer ownership, service access.</summary>
 public class UserTests
 {
     const string User = "user@example.com", UserPwd = "User123!", Friend = "friend@example.com", FriendPwd = "Friend123!";

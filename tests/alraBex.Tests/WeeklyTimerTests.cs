@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace alraBex.Tests;
 
-/// <summary>Issue 6: a boiler's "Week timer" tab (programs 1..3 of the seed) and its period edit page.</summary>
+/// <summary>A boiler's "Week timer" tab (programs 1..3 of the seed) and its period edit page.</summary>
 public class WeeklyTimerTests
 {
     static Session Open(string device = "Home boiler")
